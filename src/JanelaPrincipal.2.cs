@@ -8,7 +8,6 @@ using agsXMPP.protocol.iq.vcard;
 using agsXMPP.Xml.Dom;
 using System.Drawing;
 using System.Media;
-using agsXMPP.Collections;
 using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 using agsXMPP.protocol.x.muc;
@@ -826,7 +825,7 @@ namespace XMPPClienteRallevia
                             // The own user's record from the vCard replaces _usuario. Before that,
                             // the permission flags are copied across from the old object so that
                             // the swap does not reset them.
-                            if (u.Login == Conexao.Username)
+                            if (u.Login == Conexao.MyJID.Bare)
                             {
                                 u.AcessoRemoto = _usuario.AcessoRemoto;
                                 u.ChamarAtencao = _usuario.ChamarAtencao;

@@ -11,7 +11,6 @@ using agsXMPP;
 using agsXMPP.protocol;
 using agsXMPP.protocol.client;
 using agsXMPP.protocol.iq.@private;
-using agsXMPP.Util;
 using agsXMPP.Xml.Dom;
 using XMPPClienteRallevia;
 using XMPPClienteRallevia.Webservice;
@@ -181,7 +180,7 @@ namespace XMPPClienteRallevia
                         // The signed-in user's own directory entry replaces _usuario. The
                         // permission flags are copied from the current _usuario first, because
                         // this entry is built from directory fields only.
-                        if (usuariox.Login == Conexao.Username)
+                        if (usuariox.Login == Conexao.MyJID.Bare)
                         {
 
                             usuariox.AcessoRemoto = _usuario.AcessoRemoto;

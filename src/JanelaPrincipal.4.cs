@@ -7,8 +7,6 @@ using agsXMPP;
 using agsXMPP.protocol.iq.roster;
 using agsXMPP.protocol.client;
 using System.IO;
-using agsXMPP.protocol.iq.version;
-using agsXMPP.util;
 using agsXMPP.Xml.Dom;
 using System.Globalization;
 using System.Threading;

@@ -11,11 +11,8 @@ using agsXMPP.protocol.client;
 using agsXMPP.protocol.iq.vcard;
 using agsXMPP.protocol;
 using agsXMPP.protocol.iq.roster;
-using agsXMPP.Collections;
 using agsXMPP.protocol.iq.disco;
 using agsXMPP.protocol.extensions.bookmarks;
-using agsXMPP.protocol.extensions.commands;
-using agsXMPP.protocol.iq.register;
 
 using XMPPClienteRallevia.AcessoRemoto;
 

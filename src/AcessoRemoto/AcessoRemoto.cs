@@ -12,6 +12,7 @@ using System.Net.Sockets;
 
 namespace XMPPClienteRallevia.AcessoRemoto
 {
+    using Message = agsXMPP.protocol.client.Message;
     /// <summary>
     /// Handles both sides of a remote access negotiation. One constructor sends a request, and the
     /// other reacts to an incoming packet.

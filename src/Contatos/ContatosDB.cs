@@ -14,11 +14,6 @@ using agsXMPP.protocol.x;
 using agsXMPP.protocol.iq.roster;
 using agsXMPP.protocol.client;
 using agsXMPP.protocol.iq.disco;
-using agsXMPP.protocol.extensions.commands;
-using agsXMPP.protocol.extensions.featureneg;
-using agsXMPP.protocol.iq.muc;
-using agsXMPP.protocol.iq.avatar;
-using agsXMPP.protocol.iq.register;
 
 
 namespace XMPPClienteRallevia.Contatos

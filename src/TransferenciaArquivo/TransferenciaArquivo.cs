@@ -9,6 +9,7 @@ using XMPPClienteRallevia.TransferenciaArquivo.TACliente;
 
 namespace XMPPClienteRallevia.TransferenciaArquivo
 {
+    using Message = agsXMPP.protocol.client.Message;
     class TransferenciaArquivo
     {
         private XmppClientConnection conexao;

@@ -369,7 +369,7 @@ namespace XMPPClienteRallevia.Webservice
     #region JSONOBJETCT
 
     [DataContract]
-    public class Historyx
+    public class History
     {
         [DataMember]
         public List<MessageObj> messages { get; set; }
@@ -394,7 +394,7 @@ namespace XMPPClienteRallevia.Webservice
     }
 
     [DataContract]
-    public class MessageObjx
+    public class MessageObj
     {
 
         [DataMember]
@@ -422,7 +422,7 @@ namespace XMPPClienteRallevia.Webservice
 
     }
 
-    public class BuscarMensagensEventArgsx : EventArgs
+    public class BuscarMensagensEventArgs : EventArgs
     {
         public History history { get; set; }
         public String error { get; set; }
