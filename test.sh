@@ -2,8 +2,8 @@
 # Builds the program and its tests and runs them under Xvfb and Mono against the local servers.
 # Prints 'N passed, N failed' and exits non-zero on a failure.
 cd "$(dirname "$0")" || exit 1
+export XMPP_RUN=${XMPP_RUN:-/tmp/xmpp-test} WS_RUN=${WS_RUN:-/tmp/webservice-test} XMPP_PORT
 . stubs/servers.sh
-export XMPP_RUN=${XMPP_RUN:-/tmp/xmpp-test} WS_RUN=${WS_RUN:-/tmp/webservice-test}
 servers_install && app_install || exit 1
 servers_hosts; servers_cert; app_sound
 app_build tests/XMPPClienteRallevia.Tests.csproj || exit 1

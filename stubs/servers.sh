@@ -3,6 +3,7 @@
 # Functions: servers_install, servers_hosts, servers_cert, servers_start, servers_stop.
 SERVERS_STUBS=$(cd "$(dirname "${BASH_SOURCE[0]}")" && pwd)
 XMPP_RUN=${XMPP_RUN:-/tmp/xmpp-run}
+XMPP_PORT=${XMPP_PORT:-5222}
 WS_RUN=${WS_RUN:-/tmp/webservice-run}
 SERVERS_CERT_DIR=${SERVERS_CERT_DIR:-/var/lib/stubs-webservice-cert}
 SERVERS_HOSTS="messaging.example xmpp.messaging.example xmpp2.messaging.example xmpp3.messaging.example www.servidor.example www.mensageiro.example www.messaging-host.example fs.messaging-host.example relay.example"
@@ -56,9 +57,9 @@ servers_wait() {  # port seconds
 
 servers_start() {
   local cfg=$XMPP_RUN/prosody.cfg.lua stamp=$XMPP_RUN/data/.seeded pid
-  if ! servers_port_open 5222; then
+  if ! servers_port_open $XMPP_PORT; then
     mkdir -p "$XMPP_RUN/certs"
-    sed "s|@BASE@|$XMPP_RUN|" "$SERVERS_STUBS/prosody/prosody.cfg.lua" > "$cfg"
+    sed "s|@BASE@|$XMPP_RUN|;s|@PORT@|$XMPP_PORT|" "$SERVERS_STUBS/prosody/prosody.cfg.lua" > "$cfg"
     if [ ! -e "$stamp" ] || [ "${USERS_CSV:-$SERVERS_STUBS/users.csv}" -nt "$stamp" ] || [ "${VCARDS_CSV:-$SERVERS_STUBS/prosody/vcards.csv}" -nt "$stamp" ]; then
       rm -rf "$XMPP_RUN/data" && mkdir -p "$XMPP_RUN/data"
       python3 "$SERVERS_STUBS/prosody/seed.py" "$cfg" "$XMPP_RUN/data" && touch "$stamp" || return 1
@@ -66,7 +67,7 @@ servers_start() {
     prosody -F --config "$cfg" > "$XMPP_RUN/prosody.out" 2>&1 & pid=$!
     echo $pid > "$XMPP_RUN/bg.pid"
     SERVERS_STARTED_PIDS="$SERVERS_STARTED_PIDS $pid"
-    servers_wait 5222 20 || { echo "prosody did not start; see $XMPP_RUN/prosody.log" >&2; return 1; }
+    servers_wait $XMPP_PORT 20 || { echo "prosody did not start; see $XMPP_RUN/prosody.log" >&2; return 1; }
   fi
   if ! servers_port_open 443 || ! servers_port_open 80; then
     [ -s "$SERVERS_CERT_DIR/webservice.crt" ] || servers_cert || return 1

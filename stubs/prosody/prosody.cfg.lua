@@ -8,7 +8,7 @@ run_as_root = true
 admins = { }
 plugin_paths = { }
 interfaces = { "127.0.0.1" }
-c2s_ports = { 5222 }
+c2s_ports = { @PORT@ }
 s2s_ports = { }; component_ports = { }; http_ports = { }; https_ports = { }; c2s_direct_tls_ports = { }; s2s_direct_tls_ports = { }
 modules_enabled = { "roster"; "saslauth"; "disco"; "private"; "vcard"; "carbons"; "ping"; "presence" }
 modules_disabled = { "s2s"; "tls" }
