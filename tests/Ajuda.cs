@@ -66,7 +66,7 @@ namespace XMPPClienteRallevia.Tests
             return janela;
         }
 
-        /// <summary>Digita login e senha e clica OK, como o usuário; espera a árvore de contatos.</summary>
+        /// <summary>Digita login e senha e clica OK, como o usuário; espera a árvore de contatos carregada.</summary>
         public static JanelaPrincipal Logar(string login, string senha, bool esperarArvore = true)
         {
             JanelaPrincipal janela = Abrir();
@@ -76,7 +76,7 @@ namespace XMPPClienteRallevia.Tests
             Campo<CheckBox>(janela, "checkBox2").Checked = false;
             Config.Instance.Porta = Porta;
             Chamar(janela, "OK_Click", janela, EventArgs.Empty);
-            if (esperarArvore && !Esperar(() => Campo<Panel>(janela, "panel3").Visible && Campo<TreeView>(janela, "TreeView1").Visible))
+            if (esperarArvore && !Esperar(() => Campo<Panel>(janela, "panel3").Visible && Campo<bool>(janela, "carregado")))
                 throw new TimeoutException("login de " + login + " não terminou");
             return janela;
         }

@@ -23,7 +23,7 @@ namespace XMPPClienteRallevia.Tests
                 Assert.True(Ajuda.Esperar(() => No(arvore, "carla@xmpp.messaging.example") != null));
                 TreeNode bruno = No(arvore, "bruno@xmpp.messaging.example");
                 Assert.EndsWith("Bruno Lima", bruno.Text);
-                Assert.Contains(arvore.Nodes.Cast<TreeNode>(), n => n.Text == "Administração" && n.Nodes.Cast<TreeNode>().Contains(bruno));
+                Assert.Contains(arvore.Nodes.Cast<TreeNode>(), n => n.Name == "Administração" && n.Nodes.ContainsKey(bruno.Name));
                 Assert.Equal("Ana Souza", Ajuda.Campo<Label>(janela, "label5").Text);
                 Assert.Equal("ana@xmpp.messaging.example", Ajuda.Campo<Label>(janela, "label6").Text);
             }
