@@ -1,8 +1,4 @@
-using System;
-using System.Collections.Generic;
 using System.Windows.Forms;
-using agsXMPP;
-using agsXMPP.protocol.client;
 
 namespace XMPPClienteRallevia
 {
@@ -10,7 +6,7 @@ namespace XMPPClienteRallevia
     {
         public JanelaAtenderClientes()
         {
-            throw new NotImplementedException("Quick messages, about, help and the remaining menu windows");
+            Text = "Atender clientes online";
         }
     }
 }

@@ -1021,6 +1021,7 @@ namespace XMPPClienteRallevia
         {
             String appdata =Environment.GetFolderPath(Environment.SpecialFolder.Personal);
             String directory = appdata + @"\ChatSeguro Historicos\";
+            System.IO.Directory.CreateDirectory(directory);
             Process myProcess = new Process();
             myProcess.StartInfo.FileName = directory;
             myProcess.Start();

@@ -1,8 +1,5 @@
-using System;
-using System.Collections.Generic;
+using System.Drawing;
 using System.Windows.Forms;
-using agsXMPP;
-using agsXMPP.protocol.client;
 
 namespace XMPPClienteRallevia
 {
@@ -10,7 +7,13 @@ namespace XMPPClienteRallevia
     {
         public JanelaSobre()
         {
-            throw new NotImplementedException("Quick messages, about, help and the remaining menu windows");
+            Text = "Sobre";
+            ClientSize = new Size(300, 100);
+            Label label = new Label();
+            label.Text = Application.ProductName + "\nVersão " + JanelaPrincipal.OwnVersion;
+            label.TextAlign = ContentAlignment.MiddleCenter;
+            label.Dock = DockStyle.Fill;
+            Controls.Add(label);
         }
     }
 }

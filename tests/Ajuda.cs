@@ -111,13 +111,18 @@ namespace XMPPClienteRallevia.Tests
             return timer;
         }
 
+        /// <summary>
+        /// Encerra a sessão da janela sem confirmação e a esconde. A janela não é descartada: eventos
+        /// da conexão que ainda chegam são tratados por ela, como no programa.
+        /// </summary>
         public static void Fechar(JanelaPrincipal janela)
         {
+            agsXMPP.XmppClientConnection conexao = Campo<agsXMPP.XmppClientConnection>(janela, "Conexao");
             typeof(JanelaPrincipal).GetField("_desconectar", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(janela, true);
-            Campo<agsXMPP.XmppClientConnection>(janela, "Conexao").Close();
-            Campo<agsXMPP.XmppClientConnection>(janela, "Conexao").SocketDisconnect();
-            janela.Dispose();
-            Application.DoEvents();
+            conexao.Close();
+            Esperar(() => conexao.XmppConnectionState == agsXMPP.XmppConnectionState.Disconnected, 5000);
+            Esperar(() => false, 300);
+            janela.Hide();
         }
     }
 }
