@@ -106,6 +106,7 @@ namespace XMPPClienteRallevia
             tabControl1.Controls.Add(tabPage3);
             resources.ApplyResources(tabControl1, "tabControl1");
             tabControl1.Name = "tabControl1";
+            tabControl1.ImageList = new ImageList();
             tabControl1.SelectedIndex = 0;
             // tabPage1
             tabPage1.Controls.Add(listBoxUsuarios);

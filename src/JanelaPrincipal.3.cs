@@ -1019,7 +1019,7 @@ namespace XMPPClienteRallevia
             TreeNode[] n = TreeView1.Nodes.Find(usuariojid, true);
             foreach (TreeNode t in n)
             {
-                TreeView1.Nodes.Remove(t);
+                t.Remove();
             }
 
             foreach (KeyValuePair<string, JanelaChat> keyValue in janelasChat)

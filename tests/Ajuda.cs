@@ -82,7 +82,7 @@ namespace XMPPClienteRallevia.Tests
         }
 
         /// <summary>
-        /// Enquanto ativo, responde cada MessageBox aberta clicando o botão da resposta dada.
+        /// Enquanto ativo, responde cada MessageBox aberta clicando o botão da resposta dada (ou o único botão).
         /// Devolve o timer, que o teste para com Stop(); os textos mostrados ficam em vistas.
         /// </summary>
         public static Timer Responder(DialogResult resposta, System.Collections.Generic.List<string> vistas = null)
@@ -94,13 +94,15 @@ namespace XMPPClienteRallevia.Tests
                 {
                     if (!f.GetType().Name.Contains("MessageBox"))
                         continue;
+                    // No Mono o texto fica no campo msgbox_text e os botões só têm o nome da resposta.
+                    FieldInfo texto = f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
                     foreach (Control c in f.Controls)
                     {
-                        if (vistas != null && c is Label)
-                            vistas.Add(c.Text);
                         Button b = c as Button;
-                        if (b != null && b.DialogResult == resposta)
+                        if (b != null && (b.DialogResult == resposta || b.Text == resposta.ToString() || f.Controls.Count == 1))
                         {
+                            if (vistas != null && texto != null)
+                                vistas.Add((string)texto.GetValue(f));
                             b.PerformClick();
                             return;
                         }
@@ -114,8 +116,13 @@ namespace XMPPClienteRallevia.Tests
         public static void Fechar(JanelaPrincipal janela)
         {
             typeof(JanelaPrincipal).GetField("_desconectar", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(janela, true);
-            Campo<agsXMPP.XmppClientConnection>(janela, "Conexao").Close();
-            Campo<agsXMPP.XmppClientConnection>(janela, "Conexao").SocketDisconnect();
+            agsXMPP.XmppClientConnection conexao = Campo<agsXMPP.XmppClientConnection>(janela, "Conexao");
+            // Só descarta depois do OnClose da janela (BeginInvoke numa janela descartada derruba o processo).
+            bool fechou = conexao.XmppConnectionState == agsXMPP.XmppConnectionState.Disconnected;
+            conexao.OnClose += s => fechou = true;
+            conexao.Close();
+            conexao.SocketDisconnect();
+            Esperar(() => fechou, 5000);
             janela.Dispose();
             Application.DoEvents();
         }
