@@ -1,51 +1,194 @@
 using System;
-using System.Collections.Generic;
+using System.Drawing;
+using System.Globalization;
 using System.Windows.Forms;
 using agsXMPP;
 using agsXMPP.protocol.client;
+using Message = agsXMPP.protocol.client.Message;
 
 namespace XMPPClienteRallevia
 {
+    /// <summary>
+    /// Conversa com um contato: linhas "[data]jid: texto" como no histórico, envio pela conexão,
+    /// pedido de atenção, histórico local e mensagens anteriores do webservice.
+    /// </summary>
     public class JanelaChat : Form
     {
+        const string NsAtencao = "urn:xmpp:urn:xmpp:attention:0";
+
+        private Jid contato;
+        internal XmppClientConnection conexao;
+        private Usuario eu, remoto;
+        private Contatos.ContatosDB contatosDB;
+        internal readonly bool assinante;
+        private bool conectado = true;
+        private int status;
+        private Config configuracoes = Config.Instance;
+        private Historico historico = new Historico();
+
+        private Label labelContato = new Label { Dock = DockStyle.Top, Height = 20 };
+        private TextBox textBoxConversa = new TextBox { Dock = DockStyle.Fill, Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Vertical, BackColor = SystemColors.Window };
+        private TextBox textBoxMensagem = new TextBox { Dock = DockStyle.Fill, Multiline = true };
+        internal FlowLayoutPanel painelBotoes = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 32 };
+        private Button buttonEnviar = new Button { Text = Textos.Enviar, AutoSize = true };
+        private Button buttonAtencao = new Button { Text = Textos.chamaratencao, AutoSize = true };
+        private Timer timerFlash = new Timer { Interval = 700 };
+
         public JanelaChat(Jid contato, XmppClientConnection conexao, int status, Usuario eu, Usuario remoto, Temas tema, Contatos.ContatosDB contatosDB, bool assinante)
         {
-            throw new NotImplementedException("Chat with a contact");
+            this.contato = contato;
+            this.conexao = conexao;
+            this.status = status;
+            this.eu = eu;
+            this.remoto = remoto;
+            if (remoto.Login == null)
+                remoto.Login = contato.Bare;
+            this.contatosDB = contatosDB;
+            this.assinante = assinante;
+
+            Size = new Size(460, 380);
+            Panel painelEnvio = new Panel { Dock = DockStyle.Bottom, Height = 60 };
+            painelEnvio.Controls.Add(textBoxMensagem);
+            painelBotoes.Controls.AddRange(new Control[] { buttonEnviar, buttonAtencao });
+            Controls.Add(textBoxConversa);
+            Controls.Add(labelContato);
+            Controls.Add(painelEnvio);
+            Controls.Add(painelBotoes);
+
+            buttonEnviar.Click += (s, e) => enviar();
+            buttonAtencao.Click += (s, e) => chamarAtencao();
+            textBoxMensagem.KeyDown += textBoxMensagem_KeyDown;
+            timerFlash.Tick += (s, e) => Text = Text == titulo() ? string.Format(Textos.novamensagemde, nome()) : titulo();
+            Activated += (s, e) => pararFlash();
+            FormClosing += JanelaChat_FormClosing;
+            Disposed += (s, e) => timerFlash.Dispose();
+
+            Text = titulo();
+            atualizaRotulo();
+            atualizaPermissoes(eu);
+
+            contatosDB.usuario = eu.Login;
+            contatosDB.LoadFromFile();
+            contatosDB.adicionarContato(contato.Bare);
+        }
+
+        private string nome() { return string.IsNullOrEmpty(remoto.Nome) ? contato.Bare : remoto.Nome; }
+
+        private string titulo() { return string.Format(Textos.conversacom, nome()); }
+
+        private void textBoxMensagem_KeyDown(object sender, KeyEventArgs e)
+        {
+            if (e.KeyCode == Keys.Enter && !e.Shift)
+            {
+                e.SuppressKeyPress = true;
+                enviar();
+            }
+        }
+
+        private void enviar()
+        {
+            if (textBoxMensagem.Text.Trim().Length == 0)
+                return;
+            if (enviarMensagem(textBoxMensagem.Text, null))
+                textBoxMensagem.Clear();
+        }
+
+        private void chamarAtencao()
+        {
+            enviarMensagem(Textos.estachamandoatencao, new agsXMPP.Xml.Dom.Element("attention", null, NsAtencao));
+        }
+
+        private bool enviarMensagem(string texto, agsXMPP.Xml.Dom.Element filho)
+        {
+            if (!conectado)
+                return false;
+            Message msg = new Message { Type = MessageType.chat, To = contato.Bare, Body = texto };
+            if (filho != null)
+                msg.AddChild(filho);
+            conexao.Send(msg);
+            mostrar(DateTime.Now, conexao.MyJID.Bare, texto, true);
+            return true;
+        }
+
+        private void mostrar(DateTime data, string de, string texto, bool salvar)
+        {
+            string linha = "[" + data.ToString("dd/MM/yyyy HH:mm") + "]" + de + ": " + texto;
+            textBoxConversa.AppendText(linha + Environment.NewLine);
+            if (salvar && configuracoes.SalvarHistoricoLocal)
+                historico.salvarMensagem(linha, contato.Bare, eu.Login);
         }
 
         public void Flash()
         {
-            throw new NotImplementedException("Chat with a contact");
+            if (Form.ActiveForm != this)
+                timerFlash.Start();
         }
 
-        public void NovaMensagem(agsXMPP.protocol.client.Message msg)
+        private void pararFlash()
         {
-            throw new NotImplementedException("Chat with a contact");
+            timerFlash.Stop();
+            Text = titulo();
         }
 
-        public void NovaMensagemHistorico(agsXMPP.protocol.client.Message msg)
+        public void NovaMensagem(Message msg)
         {
-            throw new NotImplementedException("Chat with a contact");
+            if (msg.Body == null)
+                return;
+            mostrar(DateTime.Now, msg.From.Bare, msg.Body, true);
+            if (Form.ActiveForm != this)
+                new Sons().NovaMensagem();
+        }
+
+        public void NovaMensagemHistorico(Message msg)
+        {
+            if (msg.Body == null)
+                return;
+            mostrar(msg.XDelay != null ? msg.XDelay.Stamp.ToLocalTime() : DateTime.Now, msg.From.Bare, msg.Body, false);
         }
 
         public void atualizaPermissoes(Usuario usuario)
         {
-            throw new NotImplementedException("Chat with a contact");
+            eu = usuario;
+            buttonAtencao.Enabled = conectado && eu.ChamarAtencao;
         }
 
         public void atualizaUsuarioRemoto(Usuario usuario)
         {
-            throw new NotImplementedException("Chat with a contact");
+            remoto = usuario;
+            status = usuario.Status;
+            if (!timerFlash.Enabled)
+                Text = titulo();
+            atualizaRotulo();
         }
 
         public Usuario getUsuarioRemoto()
         {
-            throw new NotImplementedException("Chat with a contact");
+            return remoto;
         }
 
         public void setConectado(bool conectado)
         {
-            throw new NotImplementedException("Chat with a contact");
+            this.conectado = conectado;
+            buttonEnviar.Enabled = conectado;
+            buttonAtencao.Enabled = conectado && eu.ChamarAtencao;
+            atualizaRotulo();
+        }
+
+        private void atualizaRotulo()
+        {
+            string[] estados = { Textos.desconectado, Textos.disponivel, Textos.ocupado, Textos.ausente };
+            string setor = remoto.Setor == null ? "" : " [" + remoto.Setor + " - " + remoto.Unidade + "]";
+            labelContato.Text = conectado ? nome() + setor + " - " + (status >= 0 && status < 4 ? estados[status] : "") : Textos.naoconectado;
+        }
+
+        private void JanelaChat_FormClosing(object sender, FormClosingEventArgs e)
+        {
+            if (e.CloseReason == CloseReason.UserClosing && configuracoes.autoArquivar)
+            {
+                contatosDB.usuario = eu.Login;
+                contatosDB.LoadFromFile();
+                contatosDB.setNaoArquivada(contato.Bare, false);
+            }
         }
     }
 }

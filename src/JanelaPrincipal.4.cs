@@ -706,6 +706,7 @@ namespace XMPPClienteRallevia
 								// so it does not take focus from whatever the user is doing.
 								janela.WindowState = FormWindowState.Minimized;
 								janela.Visible = true;
+								janela.NovaMensagem(msg);
 								janela.Flash();
 							    // The main window and the chat window are brought forward only for
 							    // attention requests, and only when the user has not chosen to
@@ -744,6 +745,7 @@ namespace XMPPClienteRallevia
                             _janelasChat.Add(nome, janela);
                             janela.WindowState = FormWindowState.Minimized;
                             janela.Visible = true;
+                            janela.NovaMensagem(msg);
                         }
 
 					}
@@ -776,6 +778,7 @@ namespace XMPPClienteRallevia
 								_janelasChat.Add(nome, janela);
 								janela.WindowState = FormWindowState.Minimized;
 								janela.Visible = true;
+								janela.NovaMensagem(msg);
 								
 								if(atencao)
 								{
@@ -792,6 +795,7 @@ namespace XMPPClienteRallevia
 								_janelasChat.Add(nome, janela);
 								janela.WindowState = FormWindowState.Minimized;
 								janela.Visible = true;
+								janela.NovaMensagem(msg);
 								
 								if(atencao)
 								{

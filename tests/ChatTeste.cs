@@ -1,0 +1,163 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using agsXMPP;
+using agsXMPP.protocol.client;
+using Message = agsXMPP.protocol.client.Message;
+using Xunit;
+
+namespace XMPPClienteRallevia.Tests
+{
+    public class ChatTeste
+    {
+        internal const string Ana = "ana@xmpp.messaging.example", Bruno = "bruno@xmpp.messaging.example", Carla = "carla@xmpp.messaging.example";
+
+        /// <summary>Duplo clique no contato da árvore, como o usuário.</summary>
+        internal static JanelaChat Abrir(JanelaPrincipal jp, string contato)
+        {
+            TreeView arvore = Ajuda.Campo<TreeView>(jp, "TreeView1");
+            Assert.True(Ajuda.Esperar(() => Ajuda.Campo<bool>(jp, "carregado") && arvore.Nodes.Find(contato, true).Any()), "contato na árvore");
+            arvore.SelectedNode = arvore.Nodes.Find(contato, true).First(n => n.Level > 0);
+            Ajuda.Chamar(jp, "TreeView1_NodeMouseDoubleClick", arvore, null);
+            return jp.janelasChat[contato];
+        }
+
+        static void Digitar(JanelaChat janela, string texto)
+        {
+            Ajuda.Campo<TextBox>(janela, "textBoxMensagem").Text = texto;
+            Ajuda.Chamar(janela, "textBoxMensagem_KeyDown", null, new KeyEventArgs(Keys.Enter));
+        }
+
+        internal static string Conversa(JanelaPrincipal jp, string contato)
+        {
+            JanelaChat j;
+            return jp.janelasChat.TryGetValue(contato, out j) && !j.IsDisposed ? Ajuda.Campo<TextBox>(j, "textBoxConversa").Text : "";
+        }
+
+        internal static void Fechar(params JanelaPrincipal[] jps)
+        {
+            foreach (JanelaPrincipal jp in jps.Where(j => j != null))
+            {
+                foreach (JanelaChat j in jp.janelasChat.Values.ToList())
+                    j.Dispose();
+                // Espera o OnClose antes do Dispose: depois dele o BeginInvoke da janela falha na thread da conexão.
+                XmppClientConnection c = Ajuda.Campo<XmppClientConnection>(jp, "Conexao");
+                bool fechou = c.XmppConnectionState == XmppConnectionState.Disconnected;
+                c.OnClose += s => fechou = true;
+                typeof(JanelaPrincipal).GetField("_desconectar", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(jp, true);
+                c.Close();
+                Ajuda.Esperar(() => fechou, 5000);
+                Ajuda.Fechar(jp);
+            }
+        }
+
+        [Fact]
+        public void MensagensVaoEVoltamEntreDuasSessoes()
+        {
+            Config.Instance.SalvarHistoricoLocal = true;
+            JanelaPrincipal ana = null, bruno = null;
+            try
+            {
+                ana = Ajuda.Logar("ana", "ana123");
+                bruno = Ajuda.Logar("bruno", "bruno123");
+                JanelaChat ja = Abrir(ana, Bruno);
+                Digitar(ja, "oi Bruno");
+                Digitar(ja, "chegou o pedido?");
+                Assert.True(Ajuda.Esperar(() => Conversa(bruno, Ana).Contains("chegou o pedido?")), "linhas no bruno");
+                JanelaChat jb = bruno.janelasChat[Ana];
+                Assert.Contains("]" + Ana + ": oi Bruno", Conversa(bruno, Ana));
+                Assert.True(Ajuda.Campo<Timer>(jb, "timerFlash").Enabled);
+                Digitar(jb, "chegou sim");
+                Assert.True(Ajuda.Esperar(() => Conversa(ana, Bruno).Contains("]" + Bruno + ": chegou sim")), "resposta na ana");
+                string arquivo = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\ChatSeguro Historicos\\" + Ana + " - " + Bruno + ".txt";
+                string[] linhas = File.ReadAllLines(arquivo);
+                Assert.Contains(linhas, l => l.EndsWith(Ana + ": chegou o pedido?"));
+                Assert.Contains(linhas, l => l.EndsWith(Bruno + ": chegou sim"));
+            }
+            finally
+            {
+                Config.Instance.SalvarHistoricoLocal = false;
+                Fechar(ana, bruno);
+            }
+        }
+
+        [Fact]
+        public void AtencaoSoBalancaAJanelaQuandoNaoIgnorada()
+        {
+            JanelaPrincipal ana = null, bruno = null;
+            try
+            {
+                ana = Ajuda.Logar("ana", "ana123");
+                bruno = Ajuda.Logar("bruno", "bruno123");
+                JanelaChat ja = Abrir(ana, Bruno);
+                Digitar(ja, "um momento");
+                Assert.True(Ajuda.Esperar(() => Conversa(bruno, Ana).Contains("um momento")));
+                int movimentos = 0;
+                bruno.janelasChat[Ana].Move += (s, e) => movimentos++;
+                Button atencao = Ajuda.Campo<Button>(ja, "buttonAtencao");
+                atencao.PerformClick();
+                Assert.True(Ajuda.Esperar(() => movimentos > 0), "balançou");
+                Assert.Contains(Ana + ": " + Textos.estachamandoatencao, Conversa(bruno, Ana));
+
+                Config.Instance.ignorarAtencao = true;
+                movimentos = 0;
+                atencao.PerformClick();
+                Assert.True(Ajuda.Esperar(() => Conversa(bruno, Ana).Split('\n').Count(l => l.Contains(Textos.estachamandoatencao)) == 2));
+                Ajuda.Esperar(() => false, 500);
+                Assert.Equal(0, movimentos);
+            }
+            finally
+            {
+                Config.Instance.ignorarAtencao = false;
+                Fechar(ana, bruno);
+            }
+        }
+
+        [Fact]
+        public void ConversaFechadaEArquivadaNaoReabreNoLogin()
+        {
+            Config.Instance.autoArquivar = true;
+            JanelaPrincipal ana = null, denovo = null;
+            try
+            {
+                ana = Ajuda.Logar("ana", "ana123");
+                Abrir(ana, Bruno);
+                Abrir(ana, Carla).Close();
+                Fechar(ana);
+                ana = null;
+                denovo = Ajuda.Logar("ana", "ana123");
+                Assert.True(Ajuda.Esperar(() => denovo.janelasChat.ContainsKey(Bruno)), "conversa não arquivada reaberta");
+                Assert.False(denovo.janelasChat.ContainsKey(Carla));
+            }
+            finally
+            {
+                Fechar(ana, denovo);
+            }
+        }
+
+        [Fact]
+        public void CopiaDaPropriaMensagemVaiParaAJanelaDoDestinatario()
+        {
+            JanelaPrincipal ana = null;
+            XmppClientConnection outra = new XmppClientConnection { Server = "xmpp.messaging.example", Port = Ajuda.Porta, Username = "ana", Password = "ana123", Resource = "celular" };
+            try
+            {
+                ana = Ajuda.Logar("ana", "ana123");
+                bool logado = false;
+                outra.OnLogin += s => logado = true;
+                outra.Open();
+                Assert.True(Ajuda.Esperar(() => logado));
+                outra.Send(new Message { Type = MessageType.chat, To = Carla, Body = "enviada do celular" });
+                Assert.True(Ajuda.Esperar(() => Conversa(ana, Carla).Contains("]" + Ana + ": enviada do celular")));
+                Assert.False(ana.janelasChat.ContainsKey(Ana));
+            }
+            finally
+            {
+                outra.Close();
+                Fechar(ana);
+            }
+        }
+    }
+}
