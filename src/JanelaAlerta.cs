@@ -22,6 +22,7 @@ namespace XMPPClienteRallevia
             Controls.Add(textBoxAlerta);
             Controls.Add(buttonFechar);
             AcceptButton = buttonFechar;
+            ActiveControl = buttonFechar;
             Show();
         }
     }

@@ -43,10 +43,9 @@ namespace XMPPClienteRallevia.Tests
         public void EnvioParaUmaUnidadeChegaSoAosUsuariosDela()
         {
             Config.Instance.ignorarAvisoMensagemGlobal = false;
-            var doBruno = new ConcurrentQueue<Message>();
             var daCarla = new ConcurrentQueue<Message>();
-            XmppClientConnection bruno = Conectar("bruno", "xmpp.messaging.example", doBruno);
             XmppClientConnection carla = Conectar("carla", "xmpp.messaging.example", daCarla);
+            JanelaPrincipal bruno = Ajuda.Logar("bruno", "bruno123");
             JanelaPrincipal ana = Ajuda.Logar("ana", "ana123");
             var vistas = new List<string>();
             Timer respostas = Ajuda.Responder(DialogResult.Yes, vistas);
@@ -72,12 +71,8 @@ namespace XMPPClienteRallevia.Tests
                 Assert.Equal(new[] { Textos.mensagemembranco, Textos.confirmaoenvio, Textos.mensagemenviada }, vistas);
                 Assert.True(envio.IsDisposed);
 
-                Message m = null;
-                Assert.True(Ajuda.Esperar(() => doBruno.TryDequeue(out m) && m.Body != null));
-                Assert.Equal("MSG Global: teste", m.Body);
-                Assert.Equal(MessageType.chat, m.Type);
-                Assert.Equal("ana@xmpp.messaging.example", m.From.Bare);
-                Ajuda.Esperar(() => false, 1500);
+                Assert.True(Ajuda.Esperar(() => ChatTeste.Conversa(bruno, ChatTeste.Ana).Contains("MSG Global: teste")));
+                Ajuda.Esperar(() => false, 1000);
                 Assert.DoesNotContain(daCarla, x => x.Body != null);
 
                 // O aviso marcado não volta na próxima abertura.
@@ -88,9 +83,8 @@ namespace XMPPClienteRallevia.Tests
             finally
             {
                 respostas.Stop();
-                bruno.Close();
                 carla.Close();
-                Ajuda.Fechar(ana);
+                ChatTeste.Fechar(bruno, ana);
             }
         }
 
@@ -123,8 +117,7 @@ namespace XMPPClienteRallevia.Tests
             finally
             {
                 respostas.Stop();
-                Ajuda.Fechar(bruno);
-                Ajuda.Fechar(ana);
+                ChatTeste.Fechar(bruno, ana);
             }
         }
 
