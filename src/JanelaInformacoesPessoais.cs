@@ -1,16 +1,12 @@
-using System;
-using System.Collections.Generic;
-using System.Windows.Forms;
 using agsXMPP;
-using agsXMPP.protocol.client;
 
 namespace XMPPClienteRallevia
 {
-    class JanelaInformacoesPessoais : Form
+    /// <summary>As informações do próprio usuário: o vCard da sua conta.</summary>
+    class JanelaInformacoesPessoais : JanelaInformacoes
     {
-        public JanelaInformacoesPessoais(XmppClientConnection conexao, Jid jid)
+        public JanelaInformacoesPessoais(XmppClientConnection conexao, Jid jid) : base(conexao, jid)
         {
-            throw new NotImplementedException("Contact list tools: search, favourites, ordering and contact information");
         }
     }
 }

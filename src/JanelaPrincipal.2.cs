@@ -759,10 +759,7 @@ namespace XMPPClienteRallevia
                     u.Login = item.Jid.Bare;
                     ultimoContatoRecebido = u;
                 }
-                if (!usuariosRosterItem.ContainsKey(item.Jid.Bare))
-                {
-                    usuariosRosterItem.Add(item.Jid.Bare, item);
-                }
+                usuariosRosterItem[item.Jid.Bare] = item; // a roster push replaces the item (its groups)
                 if (!nos_usuario.ContainsKey(item.Jid.Bare))
                 {
                     TreeNode no = new TreeNode(item.Jid.Bare);

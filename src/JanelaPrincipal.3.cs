@@ -969,7 +969,7 @@ namespace XMPPClienteRallevia
                         }
 
                         user_node = nos_usuario[usuariox.Login];
-                        if (!setornode.Nodes.Contains(user_node))
+                        if (!setornode.Nodes.ContainsKey(usuariox.Login))
                         {
                             TreeNode newnode = (TreeNode)user_node.Clone();
                             setornode.Nodes.Add(newnode);

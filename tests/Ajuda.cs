@@ -114,8 +114,13 @@ namespace XMPPClienteRallevia.Tests
         public static void Fechar(JanelaPrincipal janela)
         {
             typeof(JanelaPrincipal).GetField("_desconectar", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(janela, true);
-            Campo<agsXMPP.XmppClientConnection>(janela, "Conexao").Close();
-            Campo<agsXMPP.XmppClientConnection>(janela, "Conexao").SocketDisconnect();
+            agsXMPP.XmppClientConnection conexao = Campo<agsXMPP.XmppClientConnection>(janela, "Conexao");
+            // Só depois do OnClose da janela (já passado a ela), senão seu BeginInvoke cai numa janela sem handle.
+            bool fechou = false;
+            conexao.OnClose += s => fechou = true;
+            conexao.Close();
+            conexao.SocketDisconnect();
+            Esperar(() => fechou, 3000);
             janela.Dispose();
             Application.DoEvents();
         }

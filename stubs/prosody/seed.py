@@ -64,9 +64,10 @@ def main(cfg, data):
         org = el("ORG", text("ORGNAME", u["unidade"]), text("ORGUNIT", u["setor"]), text("TEL", x.get("telunidade"))) \
             if u["unidade"] or u["setor"] else None
         tel = el("TEL", el("VOICE"), el("WORK"), el("NUMBER", x["telefone"])) if x.get("telefone") else None
+        cel = el("TEL", el("VOICE"), el("CELL"), el("NUMBER", x["celular"])) if x.get("celular") else None
         adr = el("ADR", el("WORK"), text("STREET", x.get("endereco")), text("LOCALITY", x.get("cidade")),
                  text("REGION", x.get("estado")), text("PCODE", x.get("cep")), text("CTRY", x.get("pais"))) if x else None
-        write(data, host, "vcard", node, lua_el(el("vCard", text("FN", u["nome"]), org, tel, adr, xmlns="vcard-temp")))
+        write(data, host, "vcard", node, lua_el(el("vCard", text("FN", u["nome"]), org, tel, cel, adr, xmlns="vcard-temp")))
         roster = {False: {"version": 1, "pending": {}}}
         for o in users:
             if o is not u and o["jid"].split("@", 1)[1] == host:

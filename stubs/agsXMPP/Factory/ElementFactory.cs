@@ -21,6 +21,8 @@ namespace agsXMPP.Factory
             AddElementType("iq", client, typeof(protocol.client.IQ));
             AddElementType("vCard", vc, typeof(protocol.iq.vcard.Vcard));
             AddElementType("ORG", vc, typeof(protocol.iq.vcard.Organization));
+            AddElementType("TEL", vc, typeof(protocol.iq.vcard.Telephone));
+            AddElementType("ADR", vc, typeof(protocol.iq.vcard.Address));
             AddElementType("delay", "urn:xmpp:delay", typeof(protocol.x.Delay));
             AddElementType("x", "jabber:x:event", typeof(protocol.x.Event));
             AddElementType("x", "jabber:x:conference", typeof(protocol.x.Conference));

@@ -12,6 +12,26 @@ namespace agsXMPP.protocol.iq.vcard
         public Vcard() { TagName = "vCard"; Namespace = "vcard-temp"; }
         public string Fullname { get { return GetTag("FN"); } }
         public Organization Organization { get { return SelectSingleElement(typeof(Organization)) as Organization; } }
+        public Telephone[] GetTelephones() { return Select<Telephone>(); }
+        public Address Address { get { return SelectSingleElement(typeof(Address)) as Address; } }
+    }
+
+    /// <summary>TEL: NUMBER plus type markers (WORK, HOME, VOICE, CELL...).</summary>
+    public class Telephone : Element
+    {
+        public Telephone() { TagName = "TEL"; Namespace = "vcard-temp"; }
+        public string Number { get { return GetTag("NUMBER"); } }
+        public bool Cell { get { return HasTag("CELL"); } }
+    }
+
+    public class Address : Element
+    {
+        public Address() { TagName = "ADR"; Namespace = "vcard-temp"; }
+        public string Street { get { return GetTag("STREET"); } }
+        public string Locality { get { return GetTag("LOCALITY"); } }
+        public string Region { get { return GetTag("REGION"); } }
+        public string PostalCode { get { return GetTag("PCODE"); } }
+        public string Country { get { return GetTag("CTRY"); } }
     }
 
     public class Organization : Element
