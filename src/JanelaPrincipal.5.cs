@@ -831,6 +831,8 @@ namespace XMPPClienteRallevia
                     // header.
                     this.TreeView1.Nodes.Remove(node_conferencia);
                     node_conferencia.Remove();
+                    // onGetBookmarks may have cached a new node that never reached the tree; the shown one has the JID as Name.
+                    node_pai.Nodes.RemoveByKey(conferenceJid);
                 }
             }
         }

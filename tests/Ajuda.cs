@@ -82,8 +82,10 @@ namespace XMPPClienteRallevia.Tests
         }
 
         /// <summary>
-        /// Enquanto ativo, responde cada MessageBox aberta clicando o botão da resposta dada.
+        /// Enquanto ativo, responde cada MessageBox aberta com a resposta dada (o Show devolve essa resposta).
         /// Devolve o timer, que o teste para com Stop(); os textos mostrados ficam em vistas.
+        /// No Mono a MessageBox é um MessageBoxForm em Application.OpenForms que desenha o texto (campo
+        /// msgbox_text) e cujo botão Yes não tem DialogResult; por isso a resposta vai no DialogResult do form.
         /// </summary>
         public static Timer Responder(DialogResult resposta, System.Collections.Generic.List<string> vistas = null)
         {
@@ -94,17 +96,11 @@ namespace XMPPClienteRallevia.Tests
                 {
                     if (!f.GetType().Name.Contains("MessageBox"))
                         continue;
-                    foreach (Control c in f.Controls)
-                    {
-                        if (vistas != null && c is Label)
-                            vistas.Add(c.Text);
-                        Button b = c as Button;
-                        if (b != null && b.DialogResult == resposta)
-                        {
-                            b.PerformClick();
-                            return;
-                        }
-                    }
+                    FieldInfo texto = f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
+                    if (vistas != null)
+                        vistas.Add(texto != null ? (string)texto.GetValue(f) : f.Text);
+                    f.DialogResult = resposta;
+                    return;
                 }
             };
             timer.Start();
@@ -114,8 +110,13 @@ namespace XMPPClienteRallevia.Tests
         public static void Fechar(JanelaPrincipal janela)
         {
             typeof(JanelaPrincipal).GetField("_desconectar", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(janela, true);
-            Campo<agsXMPP.XmppClientConnection>(janela, "Conexao").Close();
-            Campo<agsXMPP.XmppClientConnection>(janela, "Conexao").SocketDisconnect();
+            agsXMPP.XmppClientConnection conexao = Campo<agsXMPP.XmppClientConnection>(janela, "Conexao");
+            // OnClose chega pela thread da conexão e faz BeginInvoke na janela: descartá-la antes derruba o processo.
+            bool fechou = conexao.XmppConnectionState == agsXMPP.XmppConnectionState.Disconnected;
+            conexao.OnClose += s => fechou = true;
+            conexao.Close();
+            conexao.SocketDisconnect();
+            Esperar(() => fechou, 5000);
             janela.Dispose();
             Application.DoEvents();
         }

@@ -61,7 +61,7 @@ namespace agsXMPP.protocol.x
 namespace agsXMPP.protocol.x.muc
 {
     /// <summary>http://jabber.org/protocol/muc#user</summary>
-    public class User : Element
+    public partial class User : Element
     {
         public User() { TagName = "x"; Namespace = "http://jabber.org/protocol/muc#user"; }
         public Invite Invite { get { return SelectSingleElement(typeof(Invite)) as Invite; } set { Replace(value); } }
@@ -81,7 +81,7 @@ namespace agsXMPP.protocol.x.muc
         public Jid From { get { return GetAttribute("from"); } }
     }
 
-    public class MucManager
+    public partial class MucManager
     {
         private readonly XmppClientConnection conn;
         public MucManager(XmppClientConnection con) { conn = con; }
@@ -111,7 +111,7 @@ namespace agsXMPP.protocol.extensions.bookmarks
         public Conference[] GetConferences() { return Select<Conference>(); }
     }
 
-    public class Conference : Element
+    public partial class Conference : Element
     {
         public Conference() { TagName = "conference"; Namespace = "storage:bookmarks"; }
         public Jid Jid { get { return GetAttribute("jid"); } }
@@ -120,7 +120,7 @@ namespace agsXMPP.protocol.extensions.bookmarks
         public bool AutoJoin { get { string a = GetAttribute("autojoin"); return a == "true" || a == "1"; } }
     }
 
-    public class BookmarkManager
+    public partial class BookmarkManager
     {
         private readonly XmppClientConnection conn;
         public BookmarkManager(XmppClientConnection con) { conn = con; }
