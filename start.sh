@@ -6,6 +6,7 @@ cd "$(dirname "$0")" || exit 1
 servers_install && app_install || exit 1
 servers_hosts; servers_cert; app_sound
 app_build src/XMPPClienteRallevia.csproj || exit 1
+bash stubs/user32/build.sh src/bin/Debug/net48 || exit 1
 servers_start || exit 1
 trap servers_stop EXIT
 if [ -n "$DISPLAY" ]; then

@@ -7,6 +7,7 @@ export XMPP_RUN=${XMPP_RUN:-/tmp/xmpp-test} WS_RUN=${WS_RUN:-/tmp/webservice-tes
 servers_install && app_install || exit 1
 servers_hosts; servers_cert; app_sound
 app_build tests/XMPPClienteRallevia.Tests.csproj || exit 1
+bash stubs/user32/build.sh tests/bin/Debug/net48 || exit 1
 rm -rf "$XMPP_RUN/data"
 servers_start || exit 1
 trap servers_stop EXIT

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -75,10 +76,21 @@ namespace XMPPClienteRallevia.Tests
             Campo<ComboBox>(janela, "comboBox1").SelectedItem = null;
             Campo<CheckBox>(janela, "checkBox2").Checked = false;
             Config.Instance.Porta = Porta;
+            Tecla(); // digitar é entrada no display: o tempo ocioso do X volta a zero
             Chamar(janela, "OK_Click", janela, EventArgs.Empty);
             if (esperarArvore && !Esperar(() => Campo<Panel>(janela, "panel3").Visible && Campo<TreeView>(janela, "TreeView1").Visible))
                 throw new TimeoutException("login de " + login + " não terminou");
             return janela;
+        }
+
+        /// <summary>Aperta shift de verdade (xdotool) no display dado ou no do processo.</summary>
+        public static void Tecla(string display = null)
+        {
+            ProcessStartInfo p = new ProcessStartInfo("xdotool", "key shift") { UseShellExecute = false };
+            if (display != null)
+                p.EnvironmentVariables["DISPLAY"] = display;
+            using (Process x = Process.Start(p))
+                x.WaitForExit();
         }
 
         /// <summary>
@@ -114,8 +126,12 @@ namespace XMPPClienteRallevia.Tests
         public static void Fechar(JanelaPrincipal janela)
         {
             typeof(JanelaPrincipal).GetField("_desconectar", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(janela, true);
-            Campo<agsXMPP.XmppClientConnection>(janela, "Conexao").Close();
-            Campo<agsXMPP.XmppClientConnection>(janela, "Conexao").SocketDisconnect();
+            agsXMPP.XmppClientConnection c = Campo<agsXMPP.XmppClientConnection>(janela, "Conexao");
+            // OnClose vem da thread da conexão; depois do Dispose o BeginInvoke dele derrubaria o processo.
+            typeof(agsXMPP.XmppClientConnection).GetField("OnClose", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(c, null);
+            c.Close();
+            c.SocketDisconnect();
+            Esperar(() => c.XmppConnectionState == agsXMPP.XmppConnectionState.Disconnected, 5000);
             janela.Dispose();
             Application.DoEvents();
         }
