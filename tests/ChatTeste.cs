@@ -42,13 +42,6 @@ namespace XMPPClienteRallevia.Tests
             {
                 foreach (JanelaChat j in jp.janelasChat.Values.ToList())
                     j.Dispose();
-                // Espera o OnClose antes do Dispose: depois dele o BeginInvoke da janela falha na thread da conexão.
-                XmppClientConnection c = Ajuda.Campo<XmppClientConnection>(jp, "Conexao");
-                bool fechou = c.XmppConnectionState == XmppConnectionState.Disconnected;
-                c.OnClose += s => fechou = true;
-                typeof(JanelaPrincipal).GetField("_desconectar", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(jp, true);
-                c.Close();
-                Ajuda.Esperar(() => fechou, 5000);
                 Ajuda.Fechar(jp);
             }
         }
