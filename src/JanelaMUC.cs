@@ -22,7 +22,7 @@ namespace XMPPClienteRallevia
         private XmppClientConnection conexao;
         private Jid sala;
         private string nome, apelido;
-        private bool dentro, conectado = true, fixa, somenteSair, sairDaConferencia;
+        private bool dentro, conectado = true, fixa, somenteSair;
         private List<Jid> convidados = new List<Jid>();
 
         private TextBox mensagens, texto;
@@ -149,18 +149,15 @@ namespace XMPPClienteRallevia
             estado = new Label { Dock = DockStyle.Top, Height = 20, Text = Textos.online };
             texto = new TextBox { Dock = DockStyle.Fill };
             Button enviar = new Button { Text = Textos.Enviar, Dock = DockStyle.Right };
-            Button fechar = new Button { Text = Textos.fechar, Dock = DockStyle.Right };
             Panel baixo = new Panel { Dock = DockStyle.Bottom, Height = 28 };
             baixo.Controls.Add(texto);
             baixo.Controls.Add(enviar);
-            baixo.Controls.Add(fechar);
             Controls.Add(mensagens);
             Controls.Add(ocupantes);
             Controls.Add(estado);
             Controls.Add(baixo);
             AcceptButton = enviar;
             enviar.Click += enviar_Click;
-            fechar.Click += (s, e) => { sairDaConferencia = true; Close(); };
             FormClosing += JanelaMUC_FormClosing;
             FormClosed += JanelaMUC_FormClosed;
 
@@ -281,7 +278,7 @@ namespace XMPPClienteRallevia
 
         private void JanelaMUC_FormClosing(object sender, FormClosingEventArgs e)
         {
-            if (fixa && !somenteSair && !sairDaConferencia)
+            if (fixa && !somenteSair)
             {
                 e.Cancel = true;
                 WindowState = FormWindowState.Minimized;

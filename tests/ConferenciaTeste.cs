@@ -97,11 +97,11 @@ namespace XMPPClienteRallevia.Tests
                 Assert.NotNull(No(ana, "Reunião"));
                 Assert.NotNull(No(bruno, "Reunião"));
 
-                // Ana tem JanelaFixa: fechar só minimiza; o botão Fechar sai da conferência e tira a sala da árvore.
+                // Bruno tem JanelaFixa: fechar só minimiza. Ana não tem: fechar sai da conferência e tira a sala da árvore.
                 // (Sem gerenciador de janelas no Xvfb o pedido de minimizar não muda o WindowState.)
+                db.Close();
+                Assert.False(db.IsDisposed);
                 da.Close();
-                Assert.False(da.IsDisposed);
-                da.Controls.OfType<Panel>().First().Controls.OfType<Button>().First(b => b.Text == "Fechar").PerformClick();
                 Assert.True(da.IsDisposed);
                 Assert.Null(No(ana, "Reunião"));
                 Assert.True(Ajuda.Esperar(() => !Ajuda.Campo<ListBox>(db, "ocupantes").Items.Contains("Ana Souza")));
