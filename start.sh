@@ -8,6 +8,7 @@ servers_hosts; servers_cert; app_sound
 app_build src/XMPPClienteRallevia.csproj || exit 1
 servers_start || exit 1
 trap servers_stop EXIT
+. stubs/NatNet/relay.sh && relay_install && relay_start || exit 1
 if [ -n "$DISPLAY" ]; then
   MONO_IOMAP=all mono src/bin/Debug/net48/XMPPClienteRallevia.exe "$@"
 else

@@ -10,6 +10,7 @@ app_build tests/XMPPClienteRallevia.Tests.csproj || exit 1
 rm -rf "$XMPP_RUN/data"
 servers_start || exit 1
 trap servers_stop EXIT
+. stubs/NatNet/relay.sh && relay_install && relay_start || exit 1
 XUNIT=${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe
 TESTHOME=$(mktemp -d)
 HOME=$TESTHOME MONO_IOMAP=all xvfb-run -a -s "-screen 0 1024x768x24" \

@@ -90,16 +90,18 @@ namespace XMPPClienteRallevia.Tests
             Timer timer = new Timer { Interval = 100 };
             timer.Tick += (s, e) =>
             {
-                foreach (Form f in Application.OpenForms)
+                // Mono: a MessageBox+MessageBoxForm whose text is drawn (field msgbox_text) and whose buttons carry
+                // the answer in their text ("Yes", "No", "OK"), not in DialogResult.
+                foreach (Form f in new System.Collections.Generic.List<Form>(System.Linq.Enumerable.Cast<Form>(Application.OpenForms)))
                 {
                     if (!f.GetType().Name.Contains("MessageBox"))
                         continue;
+                    if (vistas != null)
+                        vistas.Add(Campo<string>(f, "msgbox_text"));
                     foreach (Control c in f.Controls)
                     {
-                        if (vistas != null && c is Label)
-                            vistas.Add(c.Text);
                         Button b = c as Button;
-                        if (b != null && b.DialogResult == resposta)
+                        if (b != null && (b.DialogResult == resposta || b.Text == resposta.ToString()))
                         {
                             b.PerformClick();
                             return;
@@ -114,8 +116,13 @@ namespace XMPPClienteRallevia.Tests
         public static void Fechar(JanelaPrincipal janela)
         {
             typeof(JanelaPrincipal).GetField("_desconectar", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(janela, true);
-            Campo<agsXMPP.XmppClientConnection>(janela, "Conexao").Close();
-            Campo<agsXMPP.XmppClientConnection>(janela, "Conexao").SocketDisconnect();
+            agsXMPP.XmppClientConnection conexao = Campo<agsXMPP.XmppClientConnection>(janela, "Conexao");
+            bool fechada = false;
+            conexao.OnClose += s => fechada = true;
+            conexao.Close();
+            conexao.SocketDisconnect();
+            // OnClose chega pela thread de leitura e faz BeginInvoke na janela: ela só é descartada depois.
+            Esperar(() => fechada, 5000);
             janela.Dispose();
             Application.DoEvents();
         }

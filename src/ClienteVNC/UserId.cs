@@ -1,19 +1,19 @@
-using System;
+using System.Net;
 
 namespace ClienteVNC
 {
+    /// <summary>
+    /// Connection details of the sharing side: the relay (host, port, credentials) and the local VNC server
+    /// (IPVNC:PortaVNC).
+    /// </summary>
     class UserId
     {
-        public string UserName;
-        public string Password;
-        public string HostName;
-        public string IPVNC;
-        public int Porta;
-        public int PortaVNC;
-
-        public System.Net.IPAddress IP
-        {
-            get { throw new NotImplementedException("Remote access through the relay, and remote information"); }
-        }
+        public int Porta { get; set; }
+        public IPAddress IP { get; set; }
+        public string HostName { get; set; }
+        public string UserName { get; set; }
+        public string Password { get; set; }
+        public string IPVNC { get; set; }
+        public int PortaVNC { get; set; }
     }
 }
