@@ -102,7 +102,7 @@ namespace XMPPClienteRallevia.Tests
             Timer timer = new Timer { Interval = 100 };
             timer.Tick += (s, e) =>
             {
-                foreach (Form f in Application.OpenForms)
+                foreach (Form f in new System.Collections.Generic.List<Form>(System.Linq.Enumerable.Cast<Form>(Application.OpenForms)))
                 {
                     if (!f.GetType().Name.Contains("MessageBox"))
                         continue;
