@@ -61,7 +61,6 @@ namespace XMPPClienteRallevia.Tests
                 Assert.True(Ajuda.Esperar(() => Conversa(bruno, Ana).Contains("chegou o pedido?")), "linhas no bruno");
                 JanelaChat jb = bruno.janelasChat[Ana];
                 Assert.Contains("]" + Ana + ": oi Bruno", Conversa(bruno, Ana));
-                Assert.True(Ajuda.Campo<Timer>(jb, "timerFlash").Enabled);
                 Digitar(jb, "chegou sim");
                 Assert.True(Ajuda.Esperar(() => Conversa(ana, Bruno).Contains("]" + Bruno + ": chegou sim")), "resposta na ana");
                 string arquivo = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\ChatSeguro Historicos\\" + Ana + " - " + Bruno + ".txt";

@@ -75,6 +75,8 @@ namespace XMPPClienteRallevia.Tests
             {
                 TreeView arvore = Ajuda.Campo<TreeView>(janela, "TreeView1");
                 Assert.True(Ajuda.Esperar(() => Ajuda.Campo<bool>(janela, "carregado") && No(arvore, "carla@xmpp.messaging.example") != null), "carla na árvore");
+                // Outra busca da lista já pedida no login ainda pode chegar; a lista sem carla vem por último.
+                Ajuda.Esperar(() => false, 2000);
                 UserInfoObj eu = new UserInfoObj { jid = "ana@xmpp.messaging.example", nome = "Ana Souza", unidade = "Administração", setor = "Financeiro" };
                 UserInfoObj bruno = new UserInfoObj { jid = "bruno@xmpp.messaging.example", nome = "Bruno Lima", unidade = "Administração", setor = "Compras" };
                 BuscarVcardsEventArgs lista = new BuscarVcardsEventArgs { vcardsList = new VcardsList { vcards = new List<UserInfoObj> { eu, bruno } } };
