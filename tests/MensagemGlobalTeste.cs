@@ -73,7 +73,7 @@ namespace XMPPClienteRallevia.Tests
 
                 Assert.True(Ajuda.Esperar(() => ChatTeste.Conversa(bruno, ChatTeste.Ana).Contains("MSG Global: teste")));
                 Ajuda.Esperar(() => false, 1000);
-                Assert.DoesNotContain(daCarla, x => x.Body != null);
+                Assert.DoesNotContain(daCarla, x => x.Body != null && x.XDelay == null); // mensagens offline de outros testes chegam com delay
 
                 // O aviso marcado não volta na próxima abertura.
                 int avisos = Application.OpenForms.OfType<JanelaMensagemRapidaAtencao>().Count();
