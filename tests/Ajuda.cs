@@ -94,17 +94,12 @@ namespace XMPPClienteRallevia.Tests
                 {
                     if (!f.GetType().Name.Contains("MessageBox"))
                         continue;
-                    foreach (Control c in f.Controls)
-                    {
-                        if (vistas != null && c is Label)
-                            vistas.Add(c.Text);
-                        Button b = c as Button;
-                        if (b != null && b.DialogResult == resposta)
-                        {
-                            b.PerformClick();
-                            return;
-                        }
-                    }
+                    // No Mono o texto é desenhado pela própria janela (msgbox_text) e os botões não levam
+                    // a resposta em DialogResult; a resposta vai no DialogResult da janela, que a fecha.
+                    if (vistas != null)
+                        vistas.Add(Campo<string>(f, "msgbox_text"));
+                    f.DialogResult = resposta;
+                    return;
                 }
             };
             timer.Start();
@@ -116,6 +111,9 @@ namespace XMPPClienteRallevia.Tests
             typeof(JanelaPrincipal).GetField("_desconectar", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(janela, true);
             Campo<agsXMPP.XmppClientConnection>(janela, "Conexao").Close();
             Campo<agsXMPP.XmppClientConnection>(janela, "Conexao").SocketDisconnect();
+            // O OnClose chega pela thread da conexão e chama BeginInvoke na janela: só depois dele ela pode sumir.
+            Esperar(() => Campo<agsXMPP.XmppClientConnection>(janela, "Conexao").XmppConnectionState == agsXMPP.XmppConnectionState.Disconnected, 5000);
+            Esperar(() => false, 300);
             janela.Dispose();
             Application.DoEvents();
         }
