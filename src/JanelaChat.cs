@@ -15,6 +15,7 @@ namespace XMPPClienteRallevia
     public class JanelaChat : Form
     {
         const string NsAtencao = "urn:xmpp:urn:xmpp:attention:0";
+        const int QuantidadeAnteriores = 50;
 
         private Jid contato;
         internal XmppClientConnection conexao;
@@ -32,6 +33,7 @@ namespace XMPPClienteRallevia
         internal FlowLayoutPanel painelBotoes = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 32 };
         private Button buttonEnviar = new Button { Text = Textos.Enviar, AutoSize = true };
         private Button buttonAtencao = new Button { Text = Textos.chamaratencao, AutoSize = true };
+        private Button buttonAnteriores = new Button { Text = Textos.carregaranteriores, AutoSize = true };
         private Timer timerFlash = new Timer { Interval = 700 };
 
         public JanelaChat(Jid contato, XmppClientConnection conexao, int status, Usuario eu, Usuario remoto, Temas tema, Contatos.ContatosDB contatosDB, bool assinante)
@@ -49,7 +51,7 @@ namespace XMPPClienteRallevia
             Size = new Size(460, 380);
             Panel painelEnvio = new Panel { Dock = DockStyle.Bottom, Height = 60 };
             painelEnvio.Controls.Add(textBoxMensagem);
-            painelBotoes.Controls.AddRange(new Control[] { buttonEnviar, buttonAtencao });
+            painelBotoes.Controls.AddRange(new Control[] { buttonEnviar, buttonAtencao, buttonAnteriores });
             Controls.Add(textBoxConversa);
             Controls.Add(labelContato);
             Controls.Add(painelEnvio);
@@ -57,6 +59,7 @@ namespace XMPPClienteRallevia
 
             buttonEnviar.Click += (s, e) => enviar();
             buttonAtencao.Click += (s, e) => chamarAtencao();
+            buttonAnteriores.Click += (s, e) => carregarAnteriores();
             textBoxMensagem.KeyDown += textBoxMensagem_KeyDown;
             timerFlash.Tick += (s, e) => Text = Text == titulo() ? string.Format(Textos.novamensagemde, nome()) : titulo();
             Activated += (s, e) => pararFlash();
@@ -96,6 +99,32 @@ namespace XMPPClienteRallevia
         private void chamarAtencao()
         {
             enviarMensagem(Textos.estachamandoatencao, new agsXMPP.Xml.Dom.Element("attention", null, NsAtencao));
+        }
+
+        private void carregarAnteriores()
+        {
+            Webservice.UploadWebservice busca = new Webservice.UploadWebservice();
+            busca.BuscaConcluida += (s, e) =>
+            {
+                if (IsHandleCreated && !IsDisposed)
+                    BeginInvoke(new Action(() => mostrarAnteriores(e)));
+            };
+            busca.buscarEvent(QuantidadeAnteriores, remoto);
+        }
+
+        private void mostrarAnteriores(Webservice.BuscarMensagensEventArgs e)
+        {
+            if (e.history == null)
+            {
+                textBoxConversa.AppendText(e.error + Environment.NewLine);
+                return;
+            }
+            foreach (Webservice.MessageObj m in e.history.messages)
+            {
+                Message msg = new Message { From = m.from, To = m.to, Body = m.body };
+                msg.XDelay = new agsXMPP.protocol.x.Delay { Stamp = DateTime.Parse(m.when, CultureInfo.InvariantCulture) };
+                NovaMensagemHistorico(msg);
+            }
         }
 
         private bool enviarMensagem(string texto, agsXMPP.Xml.Dom.Element filho)

@@ -218,7 +218,7 @@ namespace XMPPClienteRallevia.Webservice
 
         public void buscarEvent(int quantidade, Usuario usuarioremoto)
         {
-           
+            username = webservice.username; token = webservice.getToken();
 
 
             ThreadPool.QueueUserWorkItem(a =>
