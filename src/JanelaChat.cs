@@ -1,6 +1,9 @@
 using System;
 using System.Drawing;
 using System.Globalization;
+using System.IO;
+using System.Text;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using agsXMPP;
 using agsXMPP.protocol.client;
@@ -34,6 +37,7 @@ namespace XMPPClienteRallevia
         private Button buttonEnviar = new Button { Text = Textos.Enviar, AutoSize = true };
         private Button buttonAtencao = new Button { Text = Textos.chamaratencao, AutoSize = true };
         private Button buttonAnteriores = new Button { Text = Textos.carregaranteriores, AutoSize = true };
+        private Button buttonArquivo = new Button { Text = Textos.enviararquivo, AutoSize = true };
         private Timer timerFlash = new Timer { Interval = 700 };
 
         public JanelaChat(Jid contato, XmppClientConnection conexao, int status, Usuario eu, Usuario remoto, Temas tema, Contatos.ContatosDB contatosDB, bool assinante)
@@ -51,7 +55,7 @@ namespace XMPPClienteRallevia
             Size = new Size(460, 380);
             Panel painelEnvio = new Panel { Dock = DockStyle.Bottom, Height = 60 };
             painelEnvio.Controls.Add(textBoxMensagem);
-            painelBotoes.Controls.AddRange(new Control[] { buttonEnviar, buttonAtencao, buttonAnteriores });
+            painelBotoes.Controls.AddRange(new Control[] { buttonEnviar, buttonAtencao, buttonAnteriores, buttonArquivo });
             Controls.Add(textBoxConversa);
             Controls.Add(labelContato);
             Controls.Add(painelEnvio);
@@ -60,6 +64,8 @@ namespace XMPPClienteRallevia
             buttonEnviar.Click += (s, e) => enviar();
             buttonAtencao.Click += (s, e) => chamarAtencao();
             buttonAnteriores.Click += (s, e) => carregarAnteriores();
+            buttonArquivo.Click += (s, e) => escolherArquivo();
+            textBoxConversa.MouseClick += textBoxConversa_MouseClick;
             textBoxMensagem.KeyDown += textBoxMensagem_KeyDown;
             timerFlash.Tick += (s, e) => Text = Text == titulo() ? string.Format(Textos.novamensagemde, nome()) : titulo();
             Activated += (s, e) => pararFlash();
@@ -110,6 +116,55 @@ namespace XMPPClienteRallevia
                     BeginInvoke(new Action(() => mostrarAnteriores(e)));
             };
             busca.buscarEvent(QuantidadeAnteriores, remoto);
+        }
+
+        private void escolherArquivo()
+        {
+            using (OpenFileDialog dialogo = new OpenFileDialog { Title = string.Format(Textos.Enviararquivopara, nome()) })
+                if (dialogo.ShowDialog(this) == DialogResult.OK)
+                    enviarArquivo(dialogo.FileName);
+        }
+
+        // Assinante: transferência direta sinalizada por XMPP; os demais: upload ao servidor de arquivos, cujo
+        // endereço vai ao contato na conversa.
+        private void enviarArquivo(string caminho)
+        {
+            if (assinante)
+            {
+                new TransferenciaArquivo.TransferenciaArquivo(conexao, contato, caminho, new FileInfo(caminho).Length.ToString());
+                return;
+            }
+            Webservice.UploadWebservice envio = new Webservice.UploadWebservice();
+            envio.myWebClient.UploadFileCompleted += (s, e) => depois(() =>
+            {
+                if (e.Error == null)
+                    enviarMensagem(string.Format(Textos.estouenviandoarquivo, eu.Nome, Encoding.UTF8.GetString(e.Result).Trim()), null);
+                else
+                    textBoxConversa.AppendText(string.Format(Textos.errotransferenciaincompleta, e.Error.Message) + Environment.NewLine);
+            });
+            envio.sendfile(caminho, contato.Bare);
+        }
+
+        // Clique numa linha com o endereço de um arquivo enviado: baixa para Personal\MidaRio Downloads.
+        private void textBoxConversa_MouseClick(object sender, MouseEventArgs e)
+        {
+            string t = textBoxConversa.Text;
+            int c = Math.Min(textBoxConversa.GetCharIndexFromPosition(e.Location), t.Length);
+            int ini = c == 0 ? 0 : t.LastIndexOf('\n', c - 1) + 1, fim = t.IndexOf('\n', c);
+            Match m = Regex.Match(t.Substring(ini, (fim < 0 ? t.Length : fim) - ini), @"(\S+/files/\S+/([^/\s]+))\s*$");
+            if (!m.Success)
+                return;
+            string nomeArquivo = Uri.UnescapeDataString(m.Groups[2].Value);
+            Webservice.UploadWebservice baixa = new Webservice.UploadWebservice();
+            baixa.myWebClient.DownloadFileCompleted += (s, a) => depois(() => textBoxConversa.AppendText((a.Error == null
+                ? string.Format(Textos.transferenciacompleta, nomeArquivo) : string.Format(Textos.errotransferenciaincompleta, a.Error.Message)) + Environment.NewLine));
+            baixa.DownloadFile(nomeArquivo, m.Groups[1].Value);
+        }
+
+        private void depois(Action acao)
+        {
+            if (IsHandleCreated && !IsDisposed)
+                BeginInvoke(acao);
         }
 
         private void mostrarAnteriores(Webservice.BuscarMensagensEventArgs e)
@@ -179,6 +234,7 @@ namespace XMPPClienteRallevia
         {
             eu = usuario;
             buttonAtencao.Enabled = conectado && eu.ChamarAtencao;
+            buttonArquivo.Enabled = conectado && eu.Transferencia;
         }
 
         public void atualizaUsuarioRemoto(Usuario usuario)
@@ -200,6 +256,7 @@ namespace XMPPClienteRallevia
             this.conectado = conectado;
             buttonEnviar.Enabled = conectado;
             buttonAtencao.Enabled = conectado && eu.ChamarAtencao;
+            buttonArquivo.Enabled = conectado && eu.Transferencia;
             atualizaRotulo();
         }
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Text;
 using System.Windows.Forms;
 using agsXMPP;
@@ -16,7 +15,6 @@ namespace XMPPClienteRallevia.Tests
     public class ArquivoTeste
     {
         static readonly string Pessoal = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-        const string Bruno = "bruno@xmpp.messaging.example";
 
         static string Criar(string nome, byte[] conteudo)
         {
@@ -31,27 +29,33 @@ namespace XMPPClienteRallevia.Tests
 
         static Form Aberta(string tipo) { return Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == tipo); }
 
+        // Botão "Enviar arquivo" da conversa com o arquivo já escolhido.
+        static JanelaChat Enviar(JanelaPrincipal de, string para, string caminho)
+        {
+            JanelaChat chat = ChatTeste.Abrir(de, para);
+            Assert.True(Ajuda.Esperar(() => Ajuda.Campo<Button>(chat, "buttonArquivo").Enabled));
+            Ajuda.Chamar(chat, "enviarArquivo", caminho);
+            return chat;
+        }
+
         [Fact]
-        public void ArquivoVaiPorReqReqokEChegaIgual()
+        public void AssinanteEnviaPorReqReqokEOArquivoChegaIgual()
         {
             JanelaPrincipal ana = Ajuda.Logar("ana", "ana123"), bruno = Ajuda.Logar("bruno", "bruno123");
             Timer sim = Ajuda.Responder(DialogResult.Yes);
             try
             {
                 byte[] conteudo = Encoding.UTF8.GetBytes(string.Concat(Enumerable.Repeat("linha de texto\r\n", 9000)));
-                string origem = Criar("relatorio.txt", conteudo);
-                new TransferenciaArquivo.TransferenciaArquivo(Conexao(ana), Bruno, origem, conteudo.Length.ToString());
-                string destino = Path.Combine(Pessoal, "ChatSeguro Downloads", "relatorio.txt");
+                Enviar(ana, ChatTeste.Bruno, Criar("relatorio.txt", conteudo));
                 Assert.True(Ajuda.Esperar(() => Aberta("JanelaTACliente") != null && Aberta("JanelaTAServidor") != null
-                    && Ajuda.Campo<ProgressBar>(Aberta("JanelaTAServidor"), "progressBar1").Value == 100));
-                Assert.Equal(conteudo, File.ReadAllBytes(destino));
+                    && Ajuda.Campo<Label>(Aberta("JanelaTAServidor"), "label1").Text == string.Format(Textos.transferenciacompleta, "relatorio.txt")));
+                Assert.Equal(conteudo, File.ReadAllBytes(Path.Combine(Pessoal, "ChatSeguro Downloads", "relatorio.txt")));
             }
             finally
             {
                 sim.Stop();
                 foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name.StartsWith("JanelaTA")).ToList()) f.Close();
-                Ajuda.Fechar(ana);
-                Ajuda.Fechar(bruno);
+                ChatTeste.Fechar(ana, bruno);
             }
         }
 
@@ -63,15 +67,14 @@ namespace XMPPClienteRallevia.Tests
             Timer nao = Ajuda.Responder(DialogResult.No, vistas);
             try
             {
-                new TransferenciaArquivo.TransferenciaArquivo(Conexao(ana), Bruno, Criar("recusado.txt", new byte[] { 1, 2, 3 }), "3");
+                Enviar(ana, ChatTeste.Bruno, Criar("recusado.txt", new byte[] { 1, 2, 3 }));
                 Assert.True(Ajuda.Esperar(() => vistas.Contains("Usuário recusou o envio de arquivo")));
                 Assert.Null(Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name.StartsWith("JanelaTA")));
             }
             finally
             {
                 nao.Stop();
-                Ajuda.Fechar(ana);
-                Ajuda.Fechar(bruno);
+                ChatTeste.Fechar(ana, bruno);
             }
         }
 
@@ -122,32 +125,31 @@ namespace XMPPClienteRallevia.Tests
             finally
             {
                 carla.Close();
-                Ajuda.Fechar(ana);
+                ChatTeste.Fechar(ana);
             }
         }
 
         [Fact]
-        public void UploadEDownloadDevolvemOsMesmosBytes()
+        public void NaoAssinanteFazUploadEOContatoBaixaClicandoNaConversa()
         {
-            JanelaPrincipal bruno = Ajuda.Logar("bruno", "bruno123");
+            // bruno por último: o webservice guarda o token do último login do processo.
+            JanelaPrincipal ana = Ajuda.Logar("ana", "ana123"), bruno = Ajuda.Logar("bruno", "bruno123");
             try
             {
                 byte[] conteudo = Encoding.UTF8.GetBytes("planilha de compras");
-                UploadWebservice envio = new UploadWebservice();
-                string endereco = null;
-                envio.myWebClient.UploadFileCompleted += (s, e) => endereco = Encoding.UTF8.GetString(e.Result);
-                envio.sendfile(Criar("compras.txt", conteudo), "ana@xmpp.messaging.example");
-                Assert.True(Ajuda.Esperar(() => endereco != null));
-                Assert.StartsWith("fs.messaging-host.example/files/", endereco);
-                bool baixado = false;
-                envio.myWebClient.DownloadFileCompleted += (s, e) => baixado = e.Error == null;
-                envio.DownloadFile("compras.txt", endereco);
-                Assert.True(Ajuda.Esperar(() => baixado));
+                Enviar(bruno, ChatTeste.Ana, Criar("compras.txt", conteudo));
+                Assert.True(Ajuda.Esperar(() => ChatTeste.Conversa(ana, ChatTeste.Bruno).Contains("fs.messaging-host.example/files/")));
+                JanelaChat chat = ana.janelasChat[ChatTeste.Bruno];
+                chat.WindowState = FormWindowState.Normal;
+                TextBox conversa = Ajuda.Campo<TextBox>(chat, "textBoxConversa");
+                System.Drawing.Point p = conversa.GetPositionFromCharIndex(conversa.Text.IndexOf("/files/"));
+                Ajuda.Chamar(chat, "textBoxConversa_MouseClick", conversa, new MouseEventArgs(MouseButtons.Left, 1, p.X + 2, p.Y + 2, 0));
+                Assert.True(Ajuda.Esperar(() => conversa.Text.Contains(string.Format(Textos.transferenciacompleta, "compras.txt"))));
                 Assert.Equal(conteudo, File.ReadAllBytes(Path.Combine(Pessoal, "MidaRio Downloads", "compras.txt")));
             }
             finally
             {
-                Ajuda.Fechar(bruno);
+                ChatTeste.Fechar(ana, bruno);
             }
         }
 
