@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -66,7 +67,7 @@ namespace XMPPClienteRallevia.Tests
             return janela;
         }
 
-        /// <summary>Digita login e senha e clica OK, como o usuário; espera a árvore de contatos.</summary>
+        /// <summary>Digita login e senha e clica OK, como o usuário; espera a árvore de contatos carregada.</summary>
         public static JanelaPrincipal Logar(string login, string senha, bool esperarArvore = true)
         {
             JanelaPrincipal janela = Abrir();
@@ -75,14 +76,25 @@ namespace XMPPClienteRallevia.Tests
             Campo<ComboBox>(janela, "comboBox1").SelectedItem = null;
             Campo<CheckBox>(janela, "checkBox2").Checked = false;
             Config.Instance.Porta = Porta;
+            Tecla(); // digitar é entrada no display: o tempo ocioso do X volta a zero
             Chamar(janela, "OK_Click", janela, EventArgs.Empty);
-            if (esperarArvore && !Esperar(() => Campo<Panel>(janela, "panel3").Visible && Campo<TreeView>(janela, "TreeView1").Visible))
+            if (esperarArvore && !Esperar(() => Campo<Panel>(janela, "panel3").Visible && Campo<bool>(janela, "carregado")))
                 throw new TimeoutException("login de " + login + " não terminou");
             return janela;
         }
 
+        /// <summary>Aperta shift de verdade (xdotool) no display dado ou no do processo.</summary>
+        public static void Tecla(string display = null)
+        {
+            ProcessStartInfo p = new ProcessStartInfo("xdotool", "key shift") { UseShellExecute = false };
+            if (display != null)
+                p.EnvironmentVariables["DISPLAY"] = display;
+            using (Process x = Process.Start(p))
+                x.WaitForExit();
+        }
+
         /// <summary>
-        /// Enquanto ativo, responde cada MessageBox aberta clicando o botão da resposta dada.
+        /// Enquanto ativo, responde cada MessageBox aberta clicando o botão da resposta dada (ou o único botão).
         /// Devolve o timer, que o teste para com Stop(); os textos mostrados ficam em vistas.
         /// </summary>
         public static Timer Responder(DialogResult resposta, System.Collections.Generic.List<string> vistas = null)
@@ -90,32 +102,41 @@ namespace XMPPClienteRallevia.Tests
             Timer timer = new Timer { Interval = 100 };
             timer.Tick += (s, e) =>
             {
-                foreach (Form f in Application.OpenForms)
+                foreach (Form f in new System.Collections.Generic.List<Form>(System.Linq.Enumerable.Cast<Form>(Application.OpenForms)))
                 {
                     if (!f.GetType().Name.Contains("MessageBox"))
                         continue;
-                    // No Mono o texto é desenhado pela própria janela (msgbox_text) e os botões não levam
-                    // a resposta em DialogResult; a resposta vai no DialogResult da janela, que a fecha.
-                    if (vistas != null)
-                        vistas.Add(Campo<string>(f, "msgbox_text"));
-                    f.DialogResult = resposta;
-                    return;
+                    // No Mono o texto fica no campo msgbox_text e os botões só têm o nome da resposta.
+                    FieldInfo texto = f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
+                    foreach (Control c in f.Controls)
+                    {
+                        Button b = c as Button;
+                        if (b != null && (b.DialogResult == resposta || b.Text == resposta.ToString() || f.Controls.Count == 1))
+                        {
+                            if (vistas != null && texto != null)
+                                vistas.Add((string)texto.GetValue(f));
+                            b.PerformClick();
+                            return;
+                        }
+                    }
                 }
             };
             timer.Start();
             return timer;
         }
 
+        /// <summary>
+        /// Encerra a sessão da janela sem confirmação e a esconde. A janela não é descartada: eventos
+        /// da conexão que ainda chegam são tratados por ela, como no programa.
+        /// </summary>
         public static void Fechar(JanelaPrincipal janela)
         {
+            agsXMPP.XmppClientConnection conexao = Campo<agsXMPP.XmppClientConnection>(janela, "Conexao");
             typeof(JanelaPrincipal).GetField("_desconectar", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(janela, true);
-            Campo<agsXMPP.XmppClientConnection>(janela, "Conexao").Close();
-            Campo<agsXMPP.XmppClientConnection>(janela, "Conexao").SocketDisconnect();
-            // O OnClose chega pela thread da conexão e chama BeginInvoke na janela: só depois dele ela pode sumir.
-            Esperar(() => Campo<agsXMPP.XmppClientConnection>(janela, "Conexao").XmppConnectionState == agsXMPP.XmppConnectionState.Disconnected, 5000);
+            conexao.Close();
+            Esperar(() => conexao.XmppConnectionState == agsXMPP.XmppConnectionState.Disconnected, 5000);
             Esperar(() => false, 300);
-            janela.Dispose();
-            Application.DoEvents();
+            janela.Hide();
         }
     }
 }
