@@ -117,7 +117,7 @@ namespace XMPPClienteRallevia
                     HttpWebResponse response = (HttpWebResponse)request.GetResponse();
                         Image image = Image.FromStream(response.GetResponseStream());
                         response.Close();
-                        image.Save(savePath);
+                        image.Save(savePath.Replace('\\', Path.DirectorySeparatorChar));
                 }
                 //loading.gif
                 img = "http://www.mensageiro.example/images/loading.gif";
@@ -150,10 +150,11 @@ namespace XMPPClienteRallevia
                     // several frames.
                     MemoryStream ms = new MemoryStream();
                     stream.CopyTo(ms);
+                    response.Close();
                     ms.Position = 0;
                     stream = ms;
                     Image image = Image.FromStream(stream);
-                    image.Save(savePath);
+                    image.Save(savePath.Replace('\\', Path.DirectorySeparatorChar));
                 }
                 //cloud-download.png
                 img = "http://www.mensageiro.example/images/cloud-download.png";
@@ -183,10 +184,11 @@ namespace XMPPClienteRallevia
                     Stream stream = response.GetResponseStream();
                     MemoryStream ms = new MemoryStream();
                     stream.CopyTo(ms);
+                    response.Close();
                     ms.Position = 0;
                     stream = ms;
                     Image image = Image.FromStream(stream);
-                    image.Save(savePath);
+                    image.Save(savePath.Replace('\\', Path.DirectorySeparatorChar));
                 }
 
                 Emojis e = new Emojis();
@@ -257,7 +259,7 @@ namespace XMPPClienteRallevia
                         HttpWebResponse response = (HttpWebResponse)request.GetResponse();
                         Image image = Image.FromStream(response.GetResponseStream());
                         response.Close();
-                        image.Save(savePath);
+                        image.Save(savePath.Replace('\\', Path.DirectorySeparatorChar));
                         configuracoes.Logo = filename;
                         configuracoes.SaveToFile();
                     }
@@ -270,13 +272,13 @@ namespace XMPPClienteRallevia
                     }
                     // Each box loads its own Image from the file. Image.FromFile keeps the file
                     // locked while these images live.
-                    pictureBox2.Image = Image.FromFile(savePath);
+                    pictureBox2.Image = Image.FromFile(savePath.Replace('\\', Path.DirectorySeparatorChar));
                     pictureBox2.BackgroundImage = null;
                     pictureBox2.SizeMode = PictureBoxSizeMode.StretchImage;
-                    pictureBox3.Image = Image.FromFile(savePath);
+                    pictureBox3.Image = Image.FromFile(savePath.Replace('\\', Path.DirectorySeparatorChar));
                     pictureBox3.BackgroundImage = null;
                     pictureBox3.SizeMode = PictureBoxSizeMode.StretchImage;
-                    pictureBox7.Image = Image.FromFile(savePath);
+                    pictureBox7.Image = Image.FromFile(savePath.Replace('\\', Path.DirectorySeparatorChar));
                     pictureBox7.BackgroundImage = null;
                     pictureBox7.SizeMode = PictureBoxSizeMode.StretchImage;
                 }

@@ -1167,6 +1167,8 @@ namespace XMPPClienteRallevia
 				
 		private void tradicionalToolStripMenuItem_Click(object sender, EventArgs e)
 		{
+            configuracoes.Tema = Temas.Tradicional;
+            configuracoes.SaveToFile();
             aplicarTema(Temas.Tradicional);
 		}
 		

@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.Globalization;
+using System.IO;
 using System.Runtime.InteropServices;
+using System.Threading;
 using System.Windows.Forms;
 using agsXMPP;
 using agsXMPP.protocol.client;
@@ -57,11 +61,14 @@ namespace XMPPClienteRallevia
 
         public JanelaPrincipal()
         {
+            configuracoes = Config.Instance;
+            configuracoes.LoadFromFile();
+            // The saved language must be the UI culture before the controls are built.
+            if (!String.IsNullOrEmpty(configuracoes.Idioma))
+                Thread.CurrentThread.CurrentUICulture = new CultureInfo(configuracoes.Idioma);
             InitializeComponent();
 
             _usuario = new Usuario();
-            configuracoes = Config.Instance;
-            configuracoes.LoadFromFile();
             contatosDB = Contatos.ContatosDB.Instance;
             webservice = Webservice.Webservice.Instance;
             mensagemarmazenagem = new Mensagens.MensagemArmazenagem();
@@ -75,6 +82,7 @@ namespace XMPPClienteRallevia
             agsXMPP.Factory.ElementFactory.AddElementType("mensagemrapida", "elleto:mensagemrapida", typeof(global::XMPPClienteRallevia.MensagemRapida.MensagemRapidaPacket));
 
             Conexao.OnLogin += Conexao_OnLogin;
+            Conexao.OnLogin += Conexao_OnLoginPersonalizar;
             Conexao.OnClose += Conexao_OnClose;
             Conexao.OnRosterStart += Conexao_OnRosterStart;
             Conexao.OnRosterItem += Conexao_OnRosterItem;
@@ -93,6 +101,9 @@ namespace XMPPClienteRallevia
             SystemEvents.PowerModeChanged += SystemEvents_PowerModeChanged;
 
             carregarConfig();
+            // getImages and getLogo save into Documents\MidaRio, which nothing else creates.
+            Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "MidaRio"));
+            getImages();
             // Connecting waits for the window handle, because the connection's handlers marshal
             // to the UI thread through it.
             Shown += conectarAoIniciar;
@@ -104,6 +115,24 @@ namespace XMPPClienteRallevia
                 && !String.IsNullOrEmpty(configuracoes.Usuario) && !String.IsNullOrEmpty(configuracoes.Senha))
             {
                 Conectar();
+            }
+        }
+
+        /// <summary>
+        /// After login, a customer with its own branding gets its logo and colour from the web service.
+        /// </summary>
+        private void Conexao_OnLoginPersonalizar(object sender)
+        {
+            if (InvokeRequired)
+            {
+                BeginInvoke(new ObjectHandler(Conexao_OnLoginPersonalizar), new object[] { sender });
+                return;
+            }
+            string usuario = Conexao.MyJID.Bare;
+            if (isPersonalizar(usuario))
+            {
+                getLogo(usuario);
+                getBgColor(usuario);
             }
         }
 
@@ -120,6 +149,12 @@ namespace XMPPClienteRallevia
                 textBox1.Text = configuracoes.Usuario;
                 textBox2.Text = configuracoes.Senha;
             }
+            else if (Conexao != null && !String.IsNullOrEmpty(Conexao.Username))
+            {
+                // A rebuilt window (language change) reconnects with the login in use.
+                textBox1.Text = Conexao.Username + "@" + Conexao.Server;
+                textBox2.Text = Conexao.Password;
+            }
             if (configuracoes.Servidores != null)
             {
                 foreach (Servidor s in configuracoes.Servidores)
@@ -129,6 +164,27 @@ namespace XMPPClienteRallevia
                         comboBox1.SelectedItem = s;
                 }
             }
+            if (configuracoes.Personalizado)
+            {
+                // The customer's colour and logo saved by getBgColor and getLogo at the last login.
+                if (!String.IsNullOrEmpty(configuracoes.BgColor))
+                {
+                    panel1.BackgroundImage = panel2.BackgroundImage = panelConectando.BackgroundImage = null;
+                    panel1.BackColor = panel2.BackColor = panelConectando.BackColor = ColorTranslator.FromHtml(configuracoes.BgColor);
+                }
+                string logo = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "MidaRio", configuracoes.Logo ?? "");
+                if (!String.IsNullOrEmpty(configuracoes.Logo) && File.Exists(logo))
+                {
+                    foreach (PictureBox pb in new[] { pictureBox2, pictureBox3, pictureBox7 })
+                    {
+                        pb.Image = Image.FromFile(logo);
+                        pb.BackgroundImage = null;
+                        pb.SizeMode = PictureBoxSizeMode.StretchImage;
+                    }
+                }
+            }
+            if (configuracoes.listaContatosExpandida)
+                TreeView1.ExpandAll();
         }
 
         private void OK_Click(object sender, EventArgs e)

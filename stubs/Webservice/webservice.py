@@ -1,7 +1,7 @@
 #!/usr/bin/env python3
 # Stand-in of the company web service and file server (www.servidor.example, www.mensageiro.example,
 # www.messaging-host.example, fs.messaging-host.example), told apart by the Host header. Every answer is
-# computed from stubs/users.csv, data/ (history.csv, images/, logos/), settings.ini and the request.
+# computed from stubs/users.csv, data/ (history.csv, images/, logos/, emojis/), settings.ini and the request.
 # http on 127.0.0.1:$WS_HTTP_PORT (80), https on 127.0.0.1:$WS_HTTPS_PORT (443) with $WS_CERT/$WS_KEY.
 import base64, configparser, csv, http.server, json, os, re, secrets, ssl, threading, urllib.parse
 
@@ -176,7 +176,9 @@ class Handler(http.server.BaseHTTPRequestHandler):
                 return self.reply(200, u["bgcolor"] if u else "")
             if ws == "getserver" and len(args) == 1:
                 return self.reply(200, u["jid"].split("@")[1] if u else "")
-            if len(seg) == 2 and seg[0] in ("images", "logos"):
+            if seg == ["admin", "webservice", "getemojis"]:
+                return self.reply(200, "\n".join(sorted(os.listdir(os.path.join(DATA, "emojis")))))
+            if len(seg) == 2 and seg[0] in ("images", "logos", "emojis"):
                 return self.file(os.path.join(DATA, seg[0]), seg[1])
         if host == "fs.messaging-host.example" and len(seg) == 3 and seg[0] == "files":
             return self.file(os.path.join(RUN, "files", os.path.basename(seg[1])), seg[2])
