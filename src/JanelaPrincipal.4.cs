@@ -1171,6 +1171,8 @@ namespace XMPPClienteRallevia
 				
 		private void tradicionalToolStripMenuItem_Click(object sender, EventArgs e)
 		{
+            configuracoes.Tema = Temas.Tradicional;
+            configuracoes.SaveToFile();
             aplicarTema(Temas.Tradicional);
 		}
 		
