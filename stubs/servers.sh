@@ -98,7 +98,6 @@ app_install() {
   command -v xvfb-run >/dev/null || need="$need xvfb"
   command -v xdotool >/dev/null || need="$need xdotool"
   command -v import >/dev/null || need="$need imagemagick"
-  command -v faketime >/dev/null || need="$need faketime"
   [ -z "$need" ] && return 0
   apt-get update -qq && DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $need >/dev/null
 }

@@ -56,22 +56,17 @@ namespace XMPPClienteRallevia.Tests
         [Fact]
         public void OciosoFicaAusenteEUmaTeclaVoltaAoStatusAnterior()
         {
-            // Um Xvfb próprio com o relógio 60 vezes mais rápido (faketime): 300 s sem entrada passam em 5 s
-            // (-noreset: sem ele o servidor recomeça, e zera o tempo ocioso, a cada último cliente que sai).
-            // GetLastInputInfo (stubs/user32) lê o tempo ocioso do display em DISPLAY.
-            Process x = Process.Start(new ProcessStartInfo("faketime", "-f \"+0 x60\" Xvfb -displayfd 1 -nolisten tcp -noreset") { UseShellExecute = false, RedirectStandardOutput = true });
-            string display = ":" + x.StandardOutput.ReadLine().Trim(), doTeste = Environment.GetEnvironmentVariable("DISPLAY");
+            // O tempo ocioso é o do display do teste (stubs/user32 lê o do X): a espera passa dos 300 s de verdade.
             JanelaPrincipal ana = Ajuda.Logar("ana", "ana123"), bruno = Ajuda.Logar("bruno", "bruno123");
             try
             {
                 Escolher(ana, "OcupadoToolStripMenuItem");
                 Assert.True(Ajuda.Esperar(() => IconeDaAna(bruno) == 2), "ana ocupada");
-                Environment.SetEnvironmentVariable("DISPLAY", display);
-                Assert.True(Ajuda.Esperar(() => new IdleTime().GetIdleTime() > 300000), "300 s sem entrada");
+                Assert.True(Ajuda.Esperar(() => new IdleTime().GetIdleTime() > 300000, 330000), "300 s sem entrada");
                 Ajuda.Chamar(ana, "OciosoTimerEventProcessor", null, EventArgs.Empty);
                 Assert.True(Ajuda.Esperar(() => IconeDaAna(bruno) == 3), "ana ausente");
                 Assert.Equal(Color.Blue.ToArgb(), CorDoAvatar(ana));
-                Ajuda.Tecla(display);
+                Ajuda.Tecla();
                 Ajuda.Chamar(ana, "OciosoTimerEventProcessor", null, EventArgs.Empty);
                 Assert.Equal(ShowType.dnd, Ajuda.Campo<agsXMPP.XmppClientConnection>(ana, "Conexao").Show);
                 Assert.True(Ajuda.Esperar(() => IconeDaAna(bruno) == 2), "ana ocupada de novo");
@@ -79,11 +74,8 @@ namespace XMPPClienteRallevia.Tests
             }
             finally
             {
-                Environment.SetEnvironmentVariable("DISPLAY", doTeste);
                 Ajuda.Fechar(ana);
                 Ajuda.Fechar(bruno);
-                Process.GetProcessById(int.Parse(File.ReadAllText("/proc/" + x.Id + "/task/" + x.Id + "/children").Trim())).Kill();
-                x.WaitForExit(5000);
             }
         }
     }
