@@ -49,43 +49,34 @@ namespace XMPPClienteRallevia.Webservice
 
         public void getUserInfoEvent(string jid)
         {
-            ThreadPool.QueueUserWorkItem(a =>
-            {
-                UserInfoEventArgs e = new UserInfoEventArgs();
-                try
-                {
-                    string data = chamar("getuserinfo", this.username, "{\"username\":\"" + this.username + "\",\"token\":\"" + this.token + "\",\"jid\":\"" + jid + "\"}");
-                    if (erro(data) == null)
-                        e.userInfo = ler<UserInfoObj>(data);
-                    else
-                        Console.WriteLine("getuserinfo: " + data);
-                }
-                catch (Exception ex)
-                {
-                    Console.WriteLine(ex.ToString());
-                }
-                UserInfoEventHandler?.Invoke(this, e);
-            }, null);
+            buscar<UserInfoObj>("getuserinfo", ",\"jid\":\"" + jid + "\"", r => UserInfoEventHandler?.Invoke(this, new UserInfoEventArgs { userInfo = r }));
         }
 
         public void buscarVcardsEvent()
         {
+            buscar<VcardsList>("getvcards", "", r => BuscaVcardsEventHandler?.Invoke(this, new BuscarVcardsEventArgs { vcardsList = r }));
+        }
+
+        // Numa thread de trabalho: pede a rota com usuário e token (mais os campos dados) e entrega a resposta
+        // lida, ou null num erro, a concluida.
+        private void buscar<T>(string rota, string campos, Action<T> concluida) where T : class
+        {
             ThreadPool.QueueUserWorkItem(a =>
             {
-                BuscarVcardsEventArgs e = new BuscarVcardsEventArgs();
+                T resposta = null;
                 try
                 {
-                    string data = chamar("getvcards", this.username, "{\"username\":\"" + this.username + "\",\"token\":\"" + this.token + "\"}");
+                    string data = chamar(rota, this.username, "{\"username\":\"" + this.username + "\",\"token\":\"" + this.token + "\"" + campos + "}");
                     if (erro(data) == null)
-                        e.vcardsList = ler<VcardsList>(data);
+                        resposta = ler<T>(data);
                     else
-                        Console.WriteLine("getvcards: " + data);
+                        Console.WriteLine(rota + ": " + data);
                 }
                 catch (Exception ex)
                 {
                     Console.WriteLine(ex.ToString());
                 }
-                BuscaVcardsEventHandler?.Invoke(this, e);
+                concluida(resposta);
             }, null);
         }
 
