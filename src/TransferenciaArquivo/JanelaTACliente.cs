@@ -8,18 +8,12 @@ using XMPPClienteRallevia.TransferenciaArquivo.TAServidor;
 namespace XMPPClienteRallevia.TransferenciaArquivo.TACliente
 {
     // Envia o arquivo ao IP do REQOK pela porta fixa de JanelaTAServidor: nome, tamanho e os bytes.
-    class JanelaTACliente : Form
+    class JanelaTACliente : JanelaTA
     {
-        private Label label1 = new Label { Left = 12, Top = 12, Width = 360, Height = 40 };
-        private ProgressBar progressBar1 = new ProgressBar { Left = 12, Top = 58, Width = 360 };
 
         public JanelaTACliente(string nomeArquivo, string ipRemoto)
         {
-            Text = Textos.transferenciadearquivos;
-            ClientSize = new System.Drawing.Size(384, 96);
             label1.Text = Textos.Enviandoarquivo + " " + Path.GetFileName(nomeArquivo);
-            Controls.Add(label1);
-            Controls.Add(progressBar1);
             Load += (s, e) => new Thread(() => Enviar(nomeArquivo, ipRemoto)) { IsBackground = true }.Start();
         }
 
@@ -56,19 +50,6 @@ namespace XMPPClienteRallevia.TransferenciaArquivo.TACliente
             {
                 Mostrar(string.Format(Textos.errotransferenciaincompleta, erro.Message), -1);
             }
-        }
-
-        private void Mostrar(string texto, int progresso)
-        {
-            try
-            {
-                BeginInvoke(new MethodInvoker(delegate
-                {
-                    if (texto != null) label1.Text = texto;
-                    if (progresso >= 0) progressBar1.Value = progresso;
-                }));
-            }
-            catch (InvalidOperationException) { } // janela já fechada
         }
     }
 }

@@ -8,19 +8,13 @@ using System.Windows.Forms;
 namespace XMPPClienteRallevia.TransferenciaArquivo.TAServidor
 {
     // Recebe uma transferência pela porta fixa: nome, tamanho e os bytes, gravados em Personal\ChatSeguro Downloads.
-    class JanelaTAServidor : Form
+    class JanelaTAServidor : JanelaTA
     {
         public const int Porta = 8585;
         private TcpListener servidor;
-        private Label label1 = new Label { Left = 12, Top = 12, Width = 360, Height = 40 };
-        private ProgressBar progressBar1 = new ProgressBar { Left = 12, Top = 58, Width = 360 };
 
         public JanelaTAServidor()
         {
-            Text = Textos.transferenciadearquivos;
-            ClientSize = new System.Drawing.Size(384, 96);
-            Controls.Add(label1);
-            Controls.Add(progressBar1);
             try
             {
                 servidor = new TcpListener(IPAddress.Any, Porta);
@@ -67,19 +61,6 @@ namespace XMPPClienteRallevia.TransferenciaArquivo.TAServidor
             {
                 Mostrar(string.Format(Textos.errotransferenciaincompleta, erro.Message), -1);
             }
-        }
-
-        private void Mostrar(string texto, int progresso)
-        {
-            try
-            {
-                BeginInvoke(new MethodInvoker(delegate
-                {
-                    if (texto != null) label1.Text = texto;
-                    if (progresso >= 0) progressBar1.Value = progresso;
-                }));
-            }
-            catch (InvalidOperationException) { } // janela já fechada
         }
     }
 }
