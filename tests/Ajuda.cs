@@ -18,6 +18,16 @@ namespace XMPPClienteRallevia.Tests
             get { return int.Parse(Environment.GetEnvironmentVariable("XMPP_PORT") ?? "5222"); }
         }
 
+        /// <summary>
+        /// Uma sessão XMPP crua (sem janela) de um usuário de exemplo (senha: nome + "123"), ainda fechada:
+        /// o teste liga os eventos e chama Open.
+        /// </summary>
+        public static agsXMPP.XmppClientConnection Sessao(string usuario, string recurso = "teste", string dominio = "xmpp.messaging.example")
+        {
+            return new agsXMPP.XmppClientConnection { Server = dominio, ConnectServer = "xmpp.messaging.example", Port = Porta,
+                Username = usuario, Password = usuario + "123", Resource = recurso };
+        }
+
         public static T Campo<T>(object o, string nome)
         {
             for (Type t = o.GetType(); t != null; t = t.BaseType)

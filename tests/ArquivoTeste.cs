@@ -82,7 +82,7 @@ namespace XMPPClienteRallevia.Tests
         public void OfertaSiComIbbDeOutroClienteChegaIgual()
         {
             JanelaPrincipal ana = Ajuda.Logar("ana", "ana123");
-            XmppClientConnection carla = new XmppClientConnection { Server = "xmpp.messaging.example", Port = Ajuda.Porta, Username = "carla", Password = "carla123", Resource = "raw" };
+            XmppClientConnection carla = Ajuda.Sessao("carla", "raw");
             try
             {
                 bool logada = false;

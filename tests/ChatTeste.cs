@@ -133,7 +133,7 @@ namespace XMPPClienteRallevia.Tests
         public void CopiaDaPropriaMensagemVaiParaAJanelaDoDestinatario()
         {
             JanelaPrincipal ana = null;
-            XmppClientConnection outra = new XmppClientConnection { Server = "xmpp.messaging.example", Port = Ajuda.Porta, Username = "ana", Password = "ana123", Resource = "celular" };
+            XmppClientConnection outra = Ajuda.Sessao("ana", "celular");
             try
             {
                 ana = Ajuda.Logar("ana", "ana123");

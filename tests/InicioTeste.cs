@@ -45,15 +45,10 @@ namespace XMPPClienteRallevia.Tests
             arquivo.Mensagem = "REQ";
             arquivo.NomeArquivo = "relatório & contas.txt";
 
-            XmppClientConnection conexao = new XmppClientConnection();
+            XmppClientConnection conexao = Ajuda.Sessao("carla");
             Message recebida = null;
             conexao.OnLogin += s => { };
             conexao.OnMessage += (s, m) => { if (m.Body == "pacotes") recebida = m; };
-            conexao.Server = "xmpp.messaging.example";
-            conexao.Port = Ajuda.Porta;
-            conexao.Username = "carla";
-            conexao.Password = "carla123";
-            conexao.Resource = "teste";
             conexao.Open();
             try
             {

@@ -16,8 +16,7 @@ namespace XMPPClienteRallevia.Tests
 
         static XmppClientConnection Conectar(string usuario, string dominio, ConcurrentQueue<Message> recebidas)
         {
-            XmppClientConnection c = new XmppClientConnection { Server = dominio, ConnectServer = "xmpp.messaging.example", Port = Ajuda.Porta,
-                Username = usuario, Password = usuario + "123", Resource = "teste" };
+            XmppClientConnection c = Ajuda.Sessao(usuario, "teste", dominio);
             c.OnLogin += s => c.SendMyPresence();
             c.OnMessage += (s, m) => recebidas.Enqueue(m);
             c.Open();

@@ -20,7 +20,7 @@ namespace XMPPClienteRallevia.Tests
         public void MensagemRapidaSaiComAssuntoETextoParaOContatoEscolhido()
         {
             JanelaPrincipal janela = Ajuda.Logar("ana", "ana123");
-            XmppClientConnection bruno = new XmppClientConnection { Server = "xmpp.messaging.example", Port = Ajuda.Porta, Username = "bruno", Password = "bruno123", Resource = "teste" };
+            XmppClientConnection bruno = Ajuda.Sessao("bruno");
             MensagemRapidaPacket recebido = null;
             bruno.OnLogin += s => bruno.SendMyPresence();
             bruno.OnMessage += (s, m) => recebido = recebido ?? m.SelectSingleElement(typeof(MensagemRapidaPacket)) as MensagemRapidaPacket;
@@ -60,7 +60,7 @@ namespace XMPPClienteRallevia.Tests
             Ajuda.Fechar(janela);
 
             // Novo login de ana: o roster que o servidor devolve traz carla no grupo.
-            XmppClientConnection ana = new XmppClientConnection { Server = "xmpp.messaging.example", Port = Ajuda.Porta, Username = "ana", Password = "ana123", Resource = "teste" };
+            XmppClientConnection ana = Ajuda.Sessao("ana");
             RosterItem carla = null;
             ana.OnRosterItem += (s, item) => { if (item.Jid.Bare == "carla@xmpp.messaging.example") carla = item; };
             ana.Open();
