@@ -23,6 +23,8 @@ namespace XMPPClienteRallevia.Tests
         {
             JanelaPrincipal j = Ajuda.Logar(login, senha);
             Assert.True(Ajuda.Esperar(() => Ajuda.Campo<bool>(j, "carregado") && NoFora(j, Bruno) != null), "lista carregada");
+            // Outra busca da lista pedida no login ainda pode chegar e refazer os nós com o roster de então.
+            Ajuda.Esperar(() => false, 2000);
             return j;
         }
 
@@ -38,6 +40,7 @@ namespace XMPPClienteRallevia.Tests
             Ajuda.Campo<agsXMPP.XmppClientConnection>(j, "Conexao").OnRosterItem += (s, i) => push |= i.Jid.Bare == quem;
             Clicar(j, item);
             Assert.True(Ajuda.Esperar(() => push), "roster push");
+            Application.DoEvents(); // o tratamento do push pela janela, posto na fila antes do aviso acima
         }
 
         [Fact]
