@@ -33,7 +33,7 @@ namespace XMPPClienteRallevia
         private Label labelContato = new Label { Dock = DockStyle.Top, Height = 20 };
         private TextBox textBoxConversa = new TextBox { Dock = DockStyle.Fill, Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Vertical, BackColor = SystemColors.Window };
         private TextBox textBoxMensagem = new TextBox { Dock = DockStyle.Fill, Multiline = true };
-        internal FlowLayoutPanel painelBotoes = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 32 };
+        internal FlowLayoutPanel painelBotoes = new FlowLayoutPanel { Dock = DockStyle.Bottom, AutoSize = true };
         private Button buttonEnviar = new Button { Text = Textos.Enviar, AutoSize = true };
         private Button buttonAtencao = new Button { Text = Textos.chamaratencao, AutoSize = true };
         private Button buttonAnteriores = new Button { Text = Textos.carregaranteriores, AutoSize = true };

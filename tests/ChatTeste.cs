@@ -1,7 +1,9 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using agsXMPP;
 using agsXMPP.protocol.client;
@@ -104,6 +106,37 @@ namespace XMPPClienteRallevia.Tests
             {
                 Config.Instance.ignorarAtencao = false;
                 Fechar(ana, bruno);
+            }
+        }
+
+        [Fact]
+        public void OsQuatroBotoesCabemNaJanelaEmCadaIdioma()
+        {
+            CultureInfo antes = Thread.CurrentThread.CurrentUICulture;
+            JanelaPrincipal ana = null;
+            try
+            {
+                foreach (string idioma in new[] { "portuguese", "english", "español", "italiano" })
+                {
+                    // O idioma escolhido na tela de login vale para a janela do próximo login.
+                    JanelaPrincipal inicio = Ajuda.Abrir();
+                    Ajuda.Campo<ToolStripMenuItem>(inicio, idioma + "ToolStripMenuItem").PerformClick();
+                    inicio.Dispose();
+                    ana = Ajuda.Logar("ana", "ana123");
+                    JanelaChat janela = Abrir(ana, Bruno);
+                    Application.DoEvents();
+                    foreach (Control botao in janela.painelBotoes.Controls)
+                        Assert.True(janela.ClientRectangle.Contains(janela.RectangleToClient(botao.RectangleToScreen(botao.ClientRectangle))), idioma + ": " + botao.Text);
+                    Fechar(ana);
+                    ana = null;
+                }
+            }
+            finally
+            {
+                Config.Instance.Idioma = null;
+                Config.Instance.SaveToFile();
+                Thread.CurrentThread.CurrentUICulture = antes;
+                Fechar(ana);
             }
         }
 
