@@ -6,7 +6,7 @@ namespace XMPPClienteRallevia
     /// </summary>
     public class Usuario
     {
-        public string Nome;
+        public string Nome { get; set; }
         public string Login;
         public string Senha;
         public string Setor;

@@ -20,18 +20,19 @@ namespace XMPPClienteRallevia.Tests
         public void MensagemRapidaSaiComAssuntoETextoParaOContatoEscolhido()
         {
             JanelaPrincipal janela = Ajuda.Logar("ana", "ana123");
-            XmppClientConnection bruno = Ajuda.Sessao("bruno");
+            XmppClientConnection carla = Ajuda.Sessao("carla");
             MensagemRapidaPacket recebido = null;
-            bruno.OnLogin += s => bruno.SendMyPresence();
-            bruno.OnMessage += (s, m) => recebido = recebido ?? m.SelectSingleElement(typeof(MensagemRapidaPacket)) as MensagemRapidaPacket;
-            bruno.Open();
+            carla.OnLogin += s => carla.SendMyPresence();
+            carla.OnMessage += (s, m) => recebido = recebido ?? m.SelectSingleElement(typeof(MensagemRapidaPacket)) as MensagemRapidaPacket;
+            carla.Open();
             try
             {
-                Assert.True(Ajuda.Esperar(() => bruno.Authenticated));
+                Assert.True(Ajuda.Esperar(() => carla.Authenticated));
                 Ajuda.Chamar(janela, "mensagensRápidasToolStripMenuItem_Click", null, EventArgs.Empty);
                 JanelaMensagensRapidas mr = Aberta<JanelaMensagensRapidas>();
                 ComboBox contatos = Ajuda.Campo<ComboBox>(mr, "comboBoxContato");
-                contatos.SelectedItem = contatos.Items.Cast<Usuario>().Single(u => u.Login == "bruno@xmpp.messaging.example");
+                Assert.Contains("Bruno Lima", contatos.Items.Cast<object>().Select(contatos.GetItemText));
+                contatos.SelectedIndex = contatos.FindStringExact("Carla Dias");
                 Ajuda.Campo<TextBox>(mr, "textBoxAssunto").Text = "Reunião";
                 Ajuda.Campo<TextBox>(mr, "textBoxMensagem").Text = "Às 15h na sala 2";
                 Ajuda.Campo<Button>(mr, "buttonEnviar").PerformClick();
@@ -42,7 +43,7 @@ namespace XMPPClienteRallevia.Tests
             }
             finally
             {
-                bruno.Close();
+                carla.Close();
                 Ajuda.Fechar(janela);
             }
         }
