@@ -178,7 +178,6 @@ namespace agsXMPP
                 Close();
                 return null;
             }
-            Authenticated = true;
             r = StartStream(s);
             if (Next(r) == null) return null;
 
@@ -196,7 +195,7 @@ namespace agsXMPP
             sess.AddChild(new Element("session", null, "urn:ietf:params:xml:ns:xmpp-session"));
             if (Request(s, r, sess) == null) return null;
 
-            lock (lk) { if (s.Closing) return null; XmppConnectionState = XmppConnectionState.Connected; }
+            lock (lk) { if (s.Closing) return null; XmppConnectionState = XmppConnectionState.Connected; Authenticated = true; }
             OnLogin?.Invoke(this);
             var roster = new IQ(IqType.get);
             roster.Query = new Element("query", null, "jabber:iq:roster");
