@@ -51,7 +51,7 @@ namespace agsXMPP
         public string Status { get; set; }
         public ShowType Show { get; set; } = ShowType.NONE;
         public Jid MyJID { get; private set; }
-        public bool Authenticated { get; private set; }
+        public bool Authenticated { get { return XmppConnectionState == XmppConnectionState.Connected; } }
         public XmppConnectionState XmppConnectionState { get; private set; }
         public IqGrabber IqGrabber { get; private set; }
 
@@ -63,7 +63,6 @@ namespace agsXMPP
                 if (cur != null && !cur.Closing) return;
                 s = cur = new Session();
                 XmppConnectionState = XmppConnectionState.Connecting;
-                Authenticated = false;
             }
             IqGrabber.Clear();
             new Thread(() => Run(s)) { IsBackground = true, Name = "XmppClientConnection" }.Start();
@@ -156,7 +155,7 @@ namespace agsXMPP
                 {
                     wasClosing = s.Closing;
                     s.Closing = true;
-                    if (cur == s) { XmppConnectionState = XmppConnectionState.Disconnected; Authenticated = false; }
+                    if (cur == s) XmppConnectionState = XmppConnectionState.Disconnected;
                 }
                 Drop(s.Tcp);
                 if (connected || wasClosing) OnClose?.Invoke(this);
@@ -195,7 +194,7 @@ namespace agsXMPP
             sess.AddChild(new Element("session", null, "urn:ietf:params:xml:ns:xmpp-session"));
             if (Request(s, r, sess) == null) return null;
 
-            lock (lk) { if (s.Closing) return null; XmppConnectionState = XmppConnectionState.Connected; Authenticated = true; }
+            lock (lk) { if (s.Closing) return null; XmppConnectionState = XmppConnectionState.Connected; }
             OnLogin?.Invoke(this);
             var roster = new IQ(IqType.get);
             roster.Query = new Element("query", null, "jabber:iq:roster");
