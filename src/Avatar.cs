@@ -40,7 +40,7 @@ namespace XMPPClienteRallevia
                     string initials = string.Format("{0}{1}", name[0], name[1]).ToUpper();
                     // With two or more words, the first letters of the first two words win, e.g.
                     // "ana silva" gives "AS".
-                    if (names.Length >= 2)
+                    if (names.Length >= 2 && names[0].Length > 0 && names[1].Length > 0)
                     {
                         initials = string.Format("{0}{1}", names[0][0], names[1][0]).ToUpper();
                     }
@@ -58,8 +58,9 @@ namespace XMPPClienteRallevia
                     graph.Clear((Color)(new ColorConverter()).ConvertFromString("#"+getCor(status)));
                     graph.SmoothingMode = SmoothingMode.AntiAlias;
                     graph.TextRenderingHint = System.Drawing.Text.TextRenderingHint.ClearTypeGridFit;
-                    graph.DrawString(initials, font, new SolidBrush(Color.WhiteSmoke), new RectangleF(0, 0, 32, 32), format);
+                    graph.DrawString(initials, font, Brushes.WhiteSmoke, new RectangleF(0, 0, 32, 32), format);
                     graph.Flush();
+                    graph.Dispose(); font.Dispose(); format.Dispose();
 
                     return avatar;
                 }
@@ -100,8 +101,9 @@ namespace XMPPClienteRallevia
             graph.Clear((Color)(new ColorConverter()).ConvertFromString("#"+ getCor(status)));
             graph.SmoothingMode = SmoothingMode.AntiAlias;
             graph.TextRenderingHint = System.Drawing.Text.TextRenderingHint.ClearTypeGridFit;
-            graph.DrawString(initials, font, new SolidBrush(Color.WhiteSmoke), new RectangleF(0, 0, 16, 16), format);
+            graph.DrawString(initials, font, Brushes.WhiteSmoke, new RectangleF(0, 0, 16, 16), format);
             graph.Flush();
+            graph.Dispose(); font.Dispose(); format.Dispose();
 
             return avatar;
         }

@@ -449,7 +449,7 @@ namespace XMPPClienteRallevia
                         if(MessageBox.Show(Textos.atencaoconfirmaenvio,Textos.tituloconfirmar,MessageBoxButtons.YesNo,MessageBoxIcon.Question) == DialogResult.Yes)
                         {
                             // Every entry of usuariosJid is counted toward progress, including
-                            // null JIDs that are skipped in alert mode.
+                            // null JIDs, which are skipped.
                             progressBar1.Maximum = usuariosJid.Count;
 
                             foreach (KeyValuePair<string, Jid> jidMontado in usuariosJid)
@@ -463,7 +463,7 @@ namespace XMPPClienteRallevia
                                         enviarAlerta(jidMontado.Value);
                                     }
                                 }
-                                else
+                                else if (jidMontado.Value != null)
                                 {
                                     agsXMPP.protocol.client.Message MsgTexto = new agsXMPP.protocol.client.Message();
 

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.IO;
 using System.Runtime.Serialization;
+using System.Security.Cryptography;
+using System.Text;
 
 
 
@@ -103,13 +105,17 @@ namespace XMPPClienteRallevia
                     File.Delete(FileName);
                 }
 
-                Stream saveFileStream = File.Open(FileName, FileMode.CreateNew);
-
-                DataContractSerializer serializer = new DataContractSerializer(typeof(Config));
-                // This writes the shared Instance, not necessarily this object. The two are the
-                // same only when called on Config.Instance.
-                serializer.WriteObject(saveFileStream, Instance);
-                saveFileStream.Close();
+                using (Stream saveFileStream = File.Open(FileName, FileMode.CreateNew))
+                {
+                    DataContractSerializer serializer = new DataContractSerializer(typeof(Config));
+                    // This writes the shared Instance, not necessarily this object. The two are the
+                    // same only when called on Config.Instance. The passwords go to the file
+                    // encrypted for the current user.
+                    Config gravar = (Config)Instance.MemberwiseClone();
+                    gravar.Senha = Protegida(Instance.Senha);
+                    gravar.SenhaProxy = Protegida(Instance.SenhaProxy);
+                    serializer.WriteObject(saveFileStream, gravar);
+                }
             }
             catch (Exception e)
             {
@@ -130,10 +136,9 @@ namespace XMPPClienteRallevia
             {
                 if (File.Exists(FileName))
                 {
-                    Stream readFileStream = File.Open(FileName, FileMode.Open);
                     DataContractSerializer serializer = new DataContractSerializer(typeof(Config));
-                    Temp = (Config)serializer.ReadObject(readFileStream);
-                    readFileStream.Close();
+                    using (Stream readFileStream = File.Open(FileName, FileMode.Open))
+                        Temp = (Config)serializer.ReadObject(readFileStream);
 
                     // Only fields listed here are taken from the file. A setting not copied keeps
                     // whatever the instance held before loading, so each new property needs its
@@ -143,7 +148,7 @@ namespace XMPPClienteRallevia
                     Porta = Temp.Porta;
                     Idioma = Temp.Idioma;
                     Salvar = Temp.Salvar;
-                    Senha = Temp.Senha;
+                    Senha = Aberta(Temp.Senha);
                     Usuario = Temp.Usuario;
                     Servidor = Temp.Servidor;
                     Dominio = Temp.Dominio;
@@ -160,7 +165,7 @@ namespace XMPPClienteRallevia
                     UsarProxyWindows = Temp.UsarProxyWindows;
                     UsarProxy = Temp.UsarProxy;
                     UsuarioProxy = Temp.UsuarioProxy;
-                    SenhaProxy = Temp.SenhaProxy;
+                    SenhaProxy = Aberta(Temp.SenhaProxy);
                     Personalizado = Temp.Personalizado;
                     Logo = Temp.Logo;
                     BgColor = Temp.BgColor;
@@ -273,6 +278,26 @@ namespace XMPPClienteRallevia
 
             if (ServidorAcessoRemoto == null)
                 ServidorAcessoRemoto = "xmpp.messaging.example";
+        }
+
+        private static string Protegida(string senha)
+        {
+            return senha == null ? null : Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(senha), null, DataProtectionScope.CurrentUser));
+        }
+
+        /// <summary>
+        /// A password that does not decrypt is kept as it is, as files saved before the encryption hold it.
+        /// </summary>
+        private static string Aberta(string senha)
+        {
+            try
+            {
+                return Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(senha), null, DataProtectionScope.CurrentUser));
+            }
+            catch (Exception)
+            {
+                return senha;
+            }
         }
 
         #region constructors

@@ -11,7 +11,7 @@ namespace XMPPClienteRallevia
     {
         Config configuracoes;
         /// <summary>
-        /// This default is always replaced in the constructors by the theme stored in Config.
+        /// This default is always replaced in the constructors, by the theme given or else the one stored in Config.
         /// </summary>
         SonsTema TemadeSom = SonsTema.Blackberry;
 
@@ -19,7 +19,7 @@ namespace XMPPClienteRallevia
         {
 
             configuracoes = Config.Instance;
-            this.TemadeSom = configuracoes.TemadeSom;
+            this.TemadeSom = TemadeSom;
         }
 
         /// <summary>

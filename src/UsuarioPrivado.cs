@@ -20,57 +20,57 @@ namespace XMPPClienteRallevia
 
         public int Id
         {
-            get { return GetTagInt("Id"); }
+            get { return GetTagInt("id"); }
             // The number is written as its decimal text form, so 42 becomes the tag text "42".
             set { SetTag("id", value.ToString()); }
         }
 
         public string Nome
         {
-            get { return GetTag("Nome"); }
+            get { return GetTag("nome"); }
             set { SetTag("nome", value.ToString()); }
         }
 
 
         public string Cidade
         {
-            get { return GetTag("Cidade"); }
+            get { return GetTag("cidade"); }
             set { SetTag("cidade", value.ToString()); }
         }
 
         public string Login
         {
-            get { return GetTag("Login"); }
+            get { return GetTag("login"); }
             set { SetTag("login", value.ToString()); }
         }
 
         public string Setor
         {
-            get { return GetTag("Setor"); }
+            get { return GetTag("setor"); }
             set { SetTag("setor", value.ToString()); }
         }
 
         public string Unidade
         {
-            get { return GetTag("Unidade"); }
+            get { return GetTag("unidade"); }
             set { SetTag("unidade", value.ToString()); }
         }
 
         public string MensagemPessoal
         {
-            get { return GetTag("MensagemPessoal"); }
+            get { return GetTag("mensagempessoal"); }
             set { SetTag("mensagempessoal", value.ToString()); }
         }
 
         public string Email
         {
-            get { return GetTag("Email"); }
+            get { return GetTag("email"); }
             set { SetTag("email", value.ToString()); }
         }
 
         public string Celular
         {
-            get { return GetTag("Celular"); }
+            get { return GetTag("celular"); }
             set { SetTag("celular", value.ToString()); }
         }
 

@@ -163,6 +163,30 @@ namespace XMPPClienteRallevia.Tests
         }
 
         [Fact]
+        public void ArquivoDeContatosIlegivelFicaGuardadoEAListaComecaVazia()
+        {
+            Contatos.ContatosDB db = Contatos.ContatosDB.Instance;
+            string arquivo = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "ChatSeguro", "Contacts_ilegivel.xml");
+            Directory.CreateDirectory(Path.GetDirectoryName(arquivo));
+            File.WriteAllText(arquivo, "<ArrayOfContato><Contato><Jid>" + Bruno + "</Jid></Contato>x");
+            string usuario = db.usuario;
+            System.Windows.Forms.Timer respostas = Ajuda.Responder(DialogResult.OK);
+            try
+            {
+                db.usuario = "ilegivel";
+                db.contatos = null;
+                Assert.False(db.hasContato(Bruno));
+                Assert.Contains(Bruno, File.ReadAllText(arquivo + ".bak"));
+            }
+            finally
+            {
+                respostas.Stop();
+                db.usuario = usuario;
+                db.contatos = null;
+            }
+        }
+
+        [Fact]
         public void CopiaDaPropriaMensagemVaiParaAJanelaDoDestinatario()
         {
             JanelaPrincipal ana = null;

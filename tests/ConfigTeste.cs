@@ -37,11 +37,14 @@ namespace XMPPClienteRallevia.Tests
 
                 config = AbrirConfig(janela);
                 Ajuda.Campo<ComboBox>(config, "comboTemaSom").SelectedItem = "IPhone";
+                Ajuda.Campo<TextBox>(config, "textSenhaProxy").Text = "proxy123";
                 Ajuda.Campo<Button>(config, "OK").PerformClick();
                 Assert.True(config.IsDisposed);
                 Assert.Contains(">IPhone<", Arquivo());
+                Assert.DoesNotContain("proxy123", Arquivo()); // a senha vai cifrada
                 Config.Instance.LoadFromFile();
                 Assert.Equal(SonsTema.IPhone, Config.Instance.TemadeSom);
+                Assert.Equal("proxy123", Config.Instance.SenhaProxy);
             }
             finally
             {

@@ -34,7 +34,7 @@ namespace XMPPClienteRallevia.AcessoRemoto
 
             set
             {
-                base.SetTag("ip", value.ToString());
+                base.SetTag("ip", value);
             }
         }
 

@@ -274,8 +274,10 @@ namespace XMPPClienteRallevia.Contatos
             catch (Exception ex)
             {
                 MessageBox.Show("Erro carregando o arquivo de contatos: " + ex.Message);
-                // A file that fails to parse is replaced by whatever contatos holds now, which may
-                // be null or the previous list.
+                // A file that fails to parse is replaced by whatever contatos holds now: the
+                // previous list, or an empty one on a first load.
+                if (this.contatos == null)
+                    this.contatos = new List<Contato>();
                 this.repararArquivoXML();
             }
         }
@@ -292,7 +294,9 @@ namespace XMPPClienteRallevia.Contatos
                     Directory.CreateDirectory(directory); // Create folder
                 }
 
-                // Removes the unreadable file so SaveToFile writes a fresh one.
+                // Moves the unreadable file aside (kept as .bak) so SaveToFile writes a fresh one;
+                // a file that cannot be copied, such as a locked one, is left in place.
+                if (File.Exists(FileName)) File.Copy(FileName, FileName + ".bak", true);
                 if (File.Exists(FileName)) File.Delete(FileName);
                 this.SaveToFile();
             }

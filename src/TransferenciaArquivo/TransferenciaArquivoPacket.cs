@@ -32,7 +32,7 @@ namespace XMPPClienteRallevia.TransferenciaArquivo
         public String IP
         {
             get { return base.GetTag("ip"); }
-            set { base.SetTag("ip", value.ToString()); }
+            set { base.SetTag("ip", value); }
         }
     }
 }

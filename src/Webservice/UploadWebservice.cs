@@ -141,12 +141,6 @@ namespace XMPPClienteRallevia.Webservice
 
 
                     string httpurlprotocol = "https://fs.messaging-host.example/";
-                    OperatingSystem os = Environment.OSVersion;
-
-                    if (os.Version.Major <= 5)
-                    {
-                        httpurlprotocol = "http://fs.messaging-host.example/";
-                    }
 
                     Uri address = new Uri(httpurlprotocol);
                     myWebClient.UploadFileAsync(address, "POST", filename, filename);
@@ -161,7 +155,7 @@ namespace XMPPClienteRallevia.Webservice
             catch (Exception e)
             {
                 Console.WriteLine(e.Message);
-
+                MessageBox.Show("Não foi possível enviar o arquivo: " + e.Message);
             }
 
         }
@@ -185,12 +179,6 @@ namespace XMPPClienteRallevia.Webservice
                 }
 
                 string httpurlprotocol = "https://" + urldownload;
-                OperatingSystem os = Environment.OSVersion;
-
-                if (os.Version.Major <= 5)
-                {
-                    httpurlprotocol = "http://" + urldownload;
-                }
 
                 Uri address = new Uri(httpurlprotocol);
                 myWebClient.DownloadFileAsync(address, filenamefinal, fileName);
@@ -199,6 +187,7 @@ namespace XMPPClienteRallevia.Webservice
             catch (Exception e)
             {
                 Console.WriteLine(e.Message);
+                MessageBox.Show("Não foi possível baixar o arquivo: " + e.Message);
             }
         }
       
@@ -246,17 +235,7 @@ namespace XMPPClienteRallevia.Webservice
                     System.Net.WebClient myWebClient = new System.Net.WebClient();
                     myWebClient.Encoding = System.Text.Encoding.UTF8;
 
-                    String data;
-                    OperatingSystem os = Environment.OSVersion;
-
-                    if (os.Version.Major <= 5)
-                    {
-                        data = myWebClient.DownloadString("http://" + this.url + "/admin/webservice/gethistory/" + this.username + "/"+tokenbase64);
-                    }
-                    else
-                    {
-                        data = myWebClient.DownloadString("https://" + this.url + "/admin/webservice/gethistory/" + this.username + "/" + tokenbase64);
-                    }
+                    String data = myWebClient.DownloadString("https://" + this.url + "/admin/webservice/gethistory/" + this.username + "/" + tokenbase64);
 
 
                     bool sucesso = false;

@@ -84,10 +84,9 @@ namespace XMPPClienteRallevia.Webservice
         private string chamar(string rota, string usuario, string json)
         {
             string tokenbase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(json)).Replace("=", "").Replace("/", "");
-            string protocolo = Environment.OSVersion.Version.Major <= 5 ? "http://" : "https://";
             WebClient myWebClient = new WebClient();
             myWebClient.Encoding = Encoding.UTF8;
-            return myWebClient.DownloadString(protocolo + this.url + "/admin/webservice/" + rota + "/" + usuario + "/" + tokenbase64);
+            return myWebClient.DownloadString("https://" + this.url + "/admin/webservice/" + rota + "/" + usuario + "/" + tokenbase64);
         }
 
         private static string erro(string data)
