@@ -116,8 +116,8 @@ namespace XMPPClienteRallevia
                     }
                     HttpWebResponse response = (HttpWebResponse)request.GetResponse();
                         Image image = Image.FromStream(response.GetResponseStream());
-                        response.Close();
                         image.Save(savePath.Replace('\\', Path.DirectorySeparatorChar));
+                        response.Close();
                 }
                 //loading.gif
                 img = "http://www.mensageiro.example/images/loading.gif";
@@ -258,8 +258,8 @@ namespace XMPPClienteRallevia
                         }
                         HttpWebResponse response = (HttpWebResponse)request.GetResponse();
                         Image image = Image.FromStream(response.GetResponseStream());
-                        response.Close();
                         image.Save(savePath.Replace('\\', Path.DirectorySeparatorChar));
+                        response.Close();
                         configuracoes.Logo = filename;
                         configuracoes.SaveToFile();
                     }
@@ -267,6 +267,7 @@ namespace XMPPClienteRallevia
                     // the setting is updated here as well.
                     if (configuracoes.Logo != filename)
                     {
+                        savePath = pastausuario + "\\MidaRio\\" + filename;
                         configuracoes.Logo = filename;
                         configuracoes.SaveToFile();
                     }
@@ -687,9 +688,7 @@ namespace XMPPClienteRallevia
         {
             if (this.InvokeRequired)
             {
-                // This marshals to Conexao_OnSocketError rather than to this method. When called
-                // from another thread, the body below never runs.
-                this.BeginInvoke(new ErrorHandler(Conexao_OnSocketError), new object[] { sender, ex });
+                this.BeginInvoke(new ErrorHandler(Conexao_OnError), new object[] { sender, ex });
                 return;
             }
             try

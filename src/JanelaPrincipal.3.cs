@@ -594,6 +594,7 @@ namespace XMPPClienteRallevia
         {
             if (this.InvokeRequired)
             {
+                this.BeginInvoke(new XmppElementHandler(Conexao_OnStreamError), new object[] { sender, e });
                 return;
             }
             try

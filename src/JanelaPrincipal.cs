@@ -149,6 +149,8 @@ namespace XMPPClienteRallevia
                             agsXMPP.protocol.x.muc.User user;
 
                             agsXMPP.protocol.x.Conference conference = (agsXMPP.protocol.x.Conference)msg.SelectSingleElement(typeof(agsXMPP.protocol.x.Conference));
+                            // A mediated invite may carry only the muc#user element; it comes from the room itself.
+                            Jid sala = conference != null ? conference.Chatroom : msg.From;
                             user = (agsXMPP.protocol.x.muc.User)msg.SelectSingleElement(typeof(agsXMPP.protocol.x.muc.User));
 
                             if (user != null)
@@ -161,7 +163,8 @@ namespace XMPPClienteRallevia
                                     inviteDecline = user.Invite;
                                     string usuario;
                                     usuario = user.Invite.From.Bare;
-                                    usuario = usuarios[usuario].Nome;
+                                    if (usuarios.ContainsKey(usuario))
+                                        usuario = usuarios[usuario].Nome;
 
                                     this.Show();
                                     this.WindowState = FormWindowState.Normal;
@@ -173,18 +176,18 @@ namespace XMPPClienteRallevia
 
                                     if (MessageBox.Show(usuario + " esta convidando você para entrar na Conferência de nome: " + inviteDecline.Reason, "Confirmar Conferencia", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == System.Windows.Forms.DialogResult.Yes)
                                     {
-                                        JanelaMUC jm = new JanelaMUC(Conexao, (Jid)jid.Bare, (Jid)conference.Chatroom.Bare, usuarios, inviteDecline.Reason, _usuario);
+                                        JanelaMUC jm = new JanelaMUC(Conexao, (Jid)jid.Bare, (Jid)sala.Bare, usuarios, inviteDecline.Reason, _usuario);
                                         jm.ConferenceRemoved += jm_ConferenceRemoved;                                        
 
                                         //ADICIONA A CONFERENCIA NO BOOKMARK
-                                        adicionarNoConferencia2(conference.Chatroom.Bare, inviteDecline.Reason);
+                                        adicionarNoConferencia2(sala.Bare, inviteDecline.Reason);
                                         
                                     }
                                     else
                                     {
                                         // Recusar o convite da conferência
                                         agsXMPP.protocol.x.muc.MucManager mucManager = new agsXMPP.protocol.x.muc.MucManager(Conexao);
-                                        mucManager.Decline(inviteDecline.From, (Jid)conference.Chatroom.Bare, "Convite conferencia");
+                                        mucManager.Decline(inviteDecline.From, (Jid)sala.Bare, "Convite conferencia");
                                     }
 
                                 }
@@ -242,7 +245,7 @@ namespace XMPPClienteRallevia
                         {
                             DateTime dataSaidaSemFuso = msg.XDelay.Stamp;
 
-                            dataSaida = dataSaidaSemFuso.ToUniversalTime();
+                            dataSaida = dataSaidaSemFuso.ToLocalTime();
                             dataSaidaString = "[" + dataSaida.ToString("dd/MM/yyyy HH:mm:ss") + "]";
                         }
                         else
@@ -354,7 +357,7 @@ namespace XMPPClienteRallevia
 
                 if (jm.IsDisposed)
                 {
-                    _janelasMUC[jid] = null;
+                    _janelasMUC[jidmuc] = null;
                     jm = null;
                     jm = new JanelaMUC(Conexao, jid, jidmuc, usuarios, nome, _usuario);
                     jm.WindowState = FormWindowState.Minimized;
@@ -772,7 +775,7 @@ namespace XMPPClienteRallevia
                                             }
                                             if (_janelasMUC.ContainsKey(conf.Jid))
                                             {
-                                                if (!_janelasMUC[conf.Jid].IsDisposed)
+                                                if (_janelasMUC[conf.Jid].IsDisposed)
                                                 {
                                                     //atualizando conferencia antiga
                                                     JanelaMUC jm = _janelasMUC[conf.Jid];

@@ -140,6 +140,45 @@ namespace XMPPClienteRallevia.Tests
         }
 
         [Fact]
+        public void ConviteMediadoDeQuemNaoEstaNaListaPedeConfirmacaoERecusa()
+        {
+            JanelaPrincipal ana = Ajuda.Logar("ana", "ana123");
+            XmppClientConnection sala = Ajuda.Sessao("notification", "sala", "servidor.example");
+            bool recusado = false;
+            sala.OnLogin += s => sala.SendMyPresence();
+            sala.OnMessage += (s, m) =>
+            {
+                User u = m.SelectSingleElement(typeof(User)) as User;
+                if (u != null && u.Decline != null)
+                    recusado = true;
+            };
+            List<string> vistas = new List<string>();
+            Timer nao = Ajuda.Responder(DialogResult.No, vistas);
+            try
+            {
+                sala.Open();
+                Assert.True(Ajuda.Esperar(() => sala.Authenticated));
+                // Só o elemento muc#user, como a sala manda, e de quem não está na lista de contatos.
+                Invite convite = new Invite();
+                Ajuda.Chamar(convite, "SetAttribute", "from", "notification@servidor.example");
+                convite.SetTag("reason", "Sala externa");
+                User x = new User();
+                x.AddChild(convite);
+                agsXMPP.protocol.client.Message m = new agsXMPP.protocol.client.Message { To = Ajuda.Campo<XmppClientConnection>(ana, "Conexao").MyJID, Body = "convite" };
+                m.AddChild(x);
+                sala.Send(m);
+                Assert.True(Ajuda.Esperar(() => recusado));
+                Assert.Contains(vistas, v => v.Contains("Sala externa"));
+            }
+            finally
+            {
+                nao.Stop();
+                sala.Close();
+                ChatTeste.Fechar(ana);
+            }
+        }
+
+        [Fact]
         public void ConviteRecusadoEnviaARecusa()
         {
             JanelaPrincipal ana = Ajuda.Logar("ana", "ana123"), carla = Ajuda.Logar("carla", "carla123");
