@@ -17,7 +17,7 @@ namespace XMPPClienteRallevia
     /// </summary>
     public class JanelaChat : Form
     {
-        const string NsAtencao = "urn:xmpp:urn:xmpp:attention:0";
+        const string NsAtencao = "urn:xmpp:attention:0";
         const int QuantidadeAnteriores = 50;
 
         private Jid contato;

@@ -507,7 +507,11 @@ namespace XMPPClienteRallevia
                             }
                             else if (_usuariosJid.ContainsKey(node.Name))
                             {
-                                if (_janelasChat[node.Name].IsDisposed == true)
+                                if (_janelasChat[node.Name].IsDisposed == true && !usuarios.ContainsKey(node.Name))
+                                {
+                                    MessageBox.Show(Textos.aguarderecebendolistadecontatos);
+                                }
+                                else if (_janelasChat[node.Name].IsDisposed == true)
                                 {
                                     // The stale entry must be removed before Add, because
                                     // Dictionary.Add throws on a key that already exists.
@@ -624,6 +628,7 @@ namespace XMPPClienteRallevia
                     // Starting a Process with a folder path opens the folder in the Windows shell,
                     // since .NET Framework uses shell execute by default.
                     process.Start();
+                    process.Dispose();
                 }
                 else
                 {
@@ -693,7 +698,7 @@ namespace XMPPClienteRallevia
 										// This compares against the exact namespace string. Any
 										// message child in that namespace marks the message as an
 										// attention request.
-										if (child.Namespace == "urn:xmpp:urn:xmpp:attention:0")
+										if (child.Namespace == "urn:xmpp:attention:0")
 										{
 											atencao = true;
 										}
@@ -762,7 +767,7 @@ namespace XMPPClienteRallevia
 								NodeList childs = msg.ChildNodes;
 								foreach(Node child in childs)
 								{
-									if(child.Namespace == "urn:xmpp:urn:xmpp:attention:0")
+									if(child.Namespace == "urn:xmpp:attention:0")
 									{
 										atencao = true;
 									}
@@ -812,7 +817,7 @@ namespace XMPPClienteRallevia
 							NodeList childs = msg.ChildNodes;
 							foreach(Node child in childs)
 							{
-								if(child.Namespace == "urn:xmpp:urn:xmpp:attention:0")
+								if(child.Namespace == "urn:xmpp:attention:0")
 								{
 									atencao = true;
 								}
@@ -940,7 +945,7 @@ namespace XMPPClienteRallevia
 						janela.Visible = true;
 					}
 				}
-				else if (_janelasChat[jid].IsDisposed == true)
+				else if (_janelasChat[jid].IsDisposed == true && usuariosJid.ContainsKey(jid) && usuarios.ContainsKey(jid))
 				{
 					_janelasChat.Remove(jid);
 

@@ -225,8 +225,9 @@ namespace XMPPClienteRallevia
             graphics.Clear((Color)new ColorConverter().ConvertFromString("#" + color));
             graphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
             graphics.TextRenderingHint = System.Drawing.Text.TextRenderingHint.ClearTypeGridFit;
-            graphics.DrawString(initials, font, new SolidBrush(Color.WhiteSmoke), new RectangleF(0, 0, width, height), format);
+            graphics.DrawString(initials, font, Brushes.WhiteSmoke, new RectangleF(0, 0, width, height), format);
             graphics.Flush();
+            graphics.Dispose(); font.Dispose(); format.Dispose();
 
             return bmp;
         }
@@ -255,11 +256,11 @@ namespace XMPPClienteRallevia
         /// <summary>
         /// Closing the form only minimizes it unless _sair was set first by the confirmed Fechar
         /// menu item; any other exit path that must really close has to set _sair to true before
-        /// calling Close, or the close is cancelled.
+        /// calling Close, or the close is cancelled. A Windows shutdown or logoff always closes it.
         /// </summary>
         private void JanelaPrincipal_FormClosing(object sender, FormClosingEventArgs e)
         {
-            if (!_sair)
+            if (!_sair && e.CloseReason != CloseReason.WindowsShutDown)
             {
                 e.Cancel = true;
                 _sair = false;
@@ -988,8 +989,6 @@ namespace XMPPClienteRallevia
                     {
                         adicionarFavoritosToolStripMenuItem.Enabled = false;
                         removerFavoritosToolStripMenuItem.Enabled = true;
-
-                        contextMenuStrip2.Show((Control)this.TreeView1, p);
                     }
                     else
                     {
@@ -1016,8 +1015,8 @@ namespace XMPPClienteRallevia
         }  
 
         /// <summary>
-        /// Opens the history folder under My Documents in the shell. Starting a directory path
-        /// opens it in Explorer; if the folder does not exist, Start throws.
+        /// Opens the history folder under My Documents in the shell, creating it first when
+        /// missing. Starting a directory path opens it in Explorer.
         /// </summary>
         private void exibirHistóricoDeMensagensToolStripMenuItem_Click(object sender, EventArgs e)
         {
@@ -1027,6 +1026,7 @@ namespace XMPPClienteRallevia
             Process myProcess = new Process();
             myProcess.StartInfo.FileName = directory;
             myProcess.Start();
+            myProcess.Dispose();
         }
 
         private void enviarMensagemRápidaToolStripMenuItem_Click(object sender, EventArgs e)

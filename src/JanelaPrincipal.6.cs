@@ -89,9 +89,12 @@ namespace XMPPClienteRallevia {
                     webRequest.Proxy = null;
                 }
 
-                System.Net.HttpWebResponse webResponse = (System.Net.HttpWebResponse)webRequest.GetResponse();
-                var image = System.Drawing.Image.FromStream(webResponse.GetResponseStream());
-                webResponse.Close();
+                // The image keeps reading its stream, so it gets its own copy; the response is
+                // released even when the data is no image.
+                var ms = new System.IO.MemoryStream();
+                using (System.Net.HttpWebResponse webResponse = (System.Net.HttpWebResponse)webRequest.GetResponse())
+                    webResponse.GetResponseStream().CopyTo(ms);
+                var image = System.Drawing.Image.FromStream(ms);
                 pb.SizeMode = System.Windows.Forms.PictureBoxSizeMode.StretchImage;
                 pb.Image = image;
             } catch (System.Exception ex) {

@@ -187,6 +187,30 @@ namespace XMPPClienteRallevia.Tests
         }
 
         [Fact]
+        public void ConversaFechadaDeQuemNaoEstaNaListaNaoQuebraAReabertura()
+        {
+            const string Notificacao = "notification@servidor.example";
+            JanelaPrincipal ana = Ajuda.Logar("ana", "ana123");
+            XmppClientConnection outro = Ajuda.Sessao("notification", "teste", "servidor.example");
+            try
+            {
+                outro.Open();
+                Assert.True(Ajuda.Esperar(() => outro.Authenticated));
+                outro.Send(new Message { Type = MessageType.chat, To = Ana, Body = "aviso" });
+                Assert.True(Ajuda.Esperar(() => ana.janelasChat.ContainsKey(Notificacao)));
+                ana.janelasChat[Notificacao].Dispose();
+                // Reabrir as conversas não arquivadas passa por ela sem erro, e ela não volta sem cadastro.
+                Ajuda.Chamar(ana, "abrirJanelaChatNaoArquivada", Notificacao);
+                Assert.True(ana.janelasChat[Notificacao].IsDisposed);
+            }
+            finally
+            {
+                outro.Close();
+                Fechar(ana);
+            }
+        }
+
+        [Fact]
         public void CopiaDaPropriaMensagemVaiParaAJanelaDoDestinatario()
         {
             JanelaPrincipal ana = null;

@@ -53,6 +53,23 @@ namespace XMPPClienteRallevia.Tests
         }
 
         [Fact]
+        public void TemaTradicionalFicaGravado()
+        {
+            JanelaPrincipal janela = Ajuda.Abrir();
+            try
+            {
+                Ajuda.Campo<ToolStripMenuItem>(janela, "tradicionalToolStripMenuItem").PerformClick();
+                Assert.Contains(">Tradicional<", Arquivo());
+            }
+            finally
+            {
+                Config.Instance.Tema = Temas.Azul;
+                Config.Instance.SaveToFile();
+                janela.Dispose();
+            }
+        }
+
+        [Fact]
         public void EnglishTrocaMenusETextosEValeAoReiniciar()
         {
             CultureInfo antes = Thread.CurrentThread.CurrentUICulture;

@@ -21,6 +21,13 @@ namespace XMPPClienteRallevia.Tests
                 Assert.True(Ajuda.Campo<Panel>(janela, "panel1").Visible);
                 Assert.False(Ajuda.Campo<Panel>(janela, "panel3").Visible);
                 Assert.False(Ajuda.Campo<Panel>(janela, "panelConectando").Visible);
+
+                // Fechar só minimiza; o desligamento do Windows fecha de fato.
+                FormClosingEventArgs fechar = new FormClosingEventArgs(CloseReason.UserClosing, false), desligar = new FormClosingEventArgs(CloseReason.WindowsShutDown, false);
+                Ajuda.Chamar(janela, "JanelaPrincipal_FormClosing", janela, fechar);
+                Ajuda.Chamar(janela, "JanelaPrincipal_FormClosing", janela, desligar);
+                Assert.True(fechar.Cancel);
+                Assert.False(desligar.Cancel);
             }
             finally
             {
@@ -44,6 +51,9 @@ namespace XMPPClienteRallevia.Tests
             TransferenciaArquivoPacket arquivo = new TransferenciaArquivoPacket();
             arquivo.Mensagem = "REQ";
             arquivo.NomeArquivo = "relatório & contas.txt";
+            UsuarioPrivado perfil = new UsuarioPrivado();
+            perfil.Id = 7;
+            perfil.Nome = "Ana Souza";
 
             XmppClientConnection conexao = Ajuda.Sessao("carla");
             Message recebida = null;
@@ -58,6 +68,7 @@ namespace XMPPClienteRallevia.Tests
                 msg.Body = "pacotes";
                 msg.AddChild(acesso);
                 msg.AddChild(arquivo);
+                msg.AddChild(perfil);
                 conexao.Send(msg);
                 Assert.True(Ajuda.Esperar(() => recebida != null));
 
@@ -67,6 +78,9 @@ namespace XMPPClienteRallevia.Tests
                 Assert.Equal("10.1.2.3", a.IP);
                 TransferenciaArquivoPacket t = recebida.SelectSingleElement(typeof(TransferenciaArquivoPacket)) as TransferenciaArquivoPacket;
                 Assert.Equal("relatório & contas.txt", t.NomeArquivo);
+                UsuarioPrivado p = recebida.SelectSingleElement(typeof(UsuarioPrivado)) as UsuarioPrivado;
+                Assert.Equal(7, p.Id);
+                Assert.Equal("Ana Souza", p.Nome);
                 Assert.Equal(-1, (int)recebida.Type);
             }
             finally
