@@ -775,7 +775,7 @@ namespace XMPPClienteRallevia
                                             }
                                             if (_janelasMUC.ContainsKey(conf.Jid))
                                             {
-                                                if (_janelasMUC[conf.Jid].IsDisposed)
+                                                if (!_janelasMUC[conf.Jid].IsDisposed)
                                                 {
                                                     //atualizando conferencia antiga
                                                     JanelaMUC jm = _janelasMUC[conf.Jid];
