@@ -296,8 +296,11 @@ namespace XMPPClienteRallevia.Contatos
 
                 // Moves the unreadable file aside (kept as .bak) so SaveToFile writes a fresh one;
                 // a file that cannot be copied, such as a locked one, is left in place.
-                if (File.Exists(FileName)) File.Copy(FileName, FileName + ".bak", true);
-                if (File.Exists(FileName)) File.Delete(FileName);
+                if (File.Exists(FileName))
+                {
+                    File.Copy(FileName, FileName + ".bak", true);
+                    File.Delete(FileName);
+                }
                 this.SaveToFile();
             }
             catch (Exception e)
