@@ -1,16 +1,21 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Windows.Forms;
+
 namespace XMPPClienteRallevia {
-    public partial class JanelaPrincipal : System.Windows.Forms.Form {
-        private void listView1_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e) {
-            if (e.KeyCode == System.Windows.Forms.Keys.Return && listView1.SelectedItems.Count > 0 && listView1.SelectedItems[0] != null) {
+    public partial class JanelaPrincipal : Form {
+        private void listView1_KeyDown(object sender, KeyEventArgs e) {
+            if (e.KeyCode == Keys.Return && listView1.SelectedItems.Count > 0 && listView1.SelectedItems[0] != null) {
                 this.iniciarConversa(listView1.SelectedItems[0].Name);
                 return;
             }
         }
 
-        private void TreeView1_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e) {
-            if (e.KeyCode == System.Windows.Forms.Keys.Return) {
-                var treeView = (System.Windows.Forms.TreeView)sender;
-                System.Windows.Forms.TreeNode treeNode = treeView.SelectedNode;
+        private void TreeView1_KeyDown(object sender, KeyEventArgs e) {
+            if (e.KeyCode == Keys.Return) {
+                var treeView = (TreeView)sender;
+                TreeNode treeNode = treeView.SelectedNode;
                 if (treeNode != null) {
                     // Level 0 holds the group nodes such as favourites and conferences. Only nodes
                     // one or two levels down open a chat, with the node Name as its key.
@@ -22,10 +27,10 @@ namespace XMPPClienteRallevia {
             }
         }
 
-        private void iniciarUmaConferênciaToolStripMenuItem_Click(object sender, System.EventArgs e) {
+        private void iniciarUmaConferênciaToolStripMenuItem_Click(object sender, EventArgs e) {
 
             JanelaMUC jm = new JanelaMUC(this.Conexao, jid, usuarios, _usuariosJid, _usuario);
-            jm.ConferenceRemoved += new System.EventHandler<ConferenceRemovedEventArgs>(jm_ConferenceRemoved);
+            jm.ConferenceRemoved += new EventHandler<ConferenceRemovedEventArgs>(jm_ConferenceRemoved);
 
             // The conference window is shown only if it has not already disposed itself.
             if (!jm.IsDisposed) {
@@ -50,7 +55,7 @@ namespace XMPPClienteRallevia {
             this.adicionarNoConferencia2(e.conferenceJid, e.conferenceName);
         }
 
-        private void analiseToolStripMenuItem_Click(object sender, System.EventArgs e) {
+        private void analiseToolStripMenuItem_Click(object sender, EventArgs e) {
             // The theme is saved before it is applied, so the choice persists even if applying it
             // fails.
             this.configuracoes.Tema = Temas.Analise;
@@ -58,19 +63,19 @@ namespace XMPPClienteRallevia {
             this.aplicarTema(Temas.Analise);
         }
 
-        private void bolsaToolStripMenuItem_Click(object sender, System.EventArgs e) {
+        private void bolsaToolStripMenuItem_Click(object sender, EventArgs e) {
             this.configuracoes.Tema = Temas.Bolsa;
             this.configuracoes.SaveToFile();
             this.aplicarTema(Temas.Bolsa);
         }
 
-        private void vendasToolStripMenuItem_Click(object sender, System.EventArgs e) {
+        private void vendasToolStripMenuItem_Click(object sender, EventArgs e) {
             this.configuracoes.Tema = Temas.Vendas;
             this.configuracoes.SaveToFile();
             this.aplicarTema(Temas.Vendas);
         }
 
-        public void LoadImageFromUrl(string url, System.Windows.Forms.PictureBox pb) {
+        public void LoadImageFromUrl(string url, PictureBox pb) {
             try {
                 var webRequest = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(url);
 
@@ -94,34 +99,34 @@ namespace XMPPClienteRallevia {
                 var ms = new System.IO.MemoryStream();
                 using (System.Net.HttpWebResponse webResponse = (System.Net.HttpWebResponse)webRequest.GetResponse())
                     webResponse.GetResponseStream().CopyTo(ms);
-                var image = System.Drawing.Image.FromStream(ms);
-                pb.SizeMode = System.Windows.Forms.PictureBoxSizeMode.StretchImage;
+                var image = Image.FromStream(ms);
+                pb.SizeMode = PictureBoxSizeMode.StretchImage;
                 pb.Image = image;
-            } catch (System.Exception ex) {
-                System.Console.WriteLine(ex.ToString());
+            } catch (Exception ex) {
+                Console.WriteLine(ex.ToString());
             }
         }
 
-        private void trayIcon_MouseDoubleClick(object sender, System.Windows.Forms.MouseEventArgs e) {
+        private void trayIcon_MouseDoubleClick(object sender, MouseEventArgs e) {
             // The form is shown before its state is restored, so a window hidden to the tray comes
             // back at normal size.
             base.Show();
-            this.WindowState = System.Windows.Forms.FormWindowState.Normal;
+            this.WindowState = FormWindowState.Normal;
             this.Focus();
         }
 
-        private void JanelaPrincipal_Load(object sender, System.EventArgs e) {
+        private void JanelaPrincipal_Load(object sender, EventArgs e) {
         }
 
-        private void linkLabel2_LinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e) {
+        private void linkLabel2_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e) {
             System.Diagnostics.Process.Start("http://www.portal.example/admin/cadastro/");
         }
 
-        private void linkLabel1_LinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e) {
+        private void linkLabel1_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e) {
             System.Diagnostics.Process.Start("http://www.portal.example/admin/");
         }
 
-        private void englishToolStripMenuItem_Click(object sender, System.EventArgs e) {
+        private void englishToolStripMenuItem_Click(object sender, EventArgs e) {
             // The UI culture must be set before InitializeComponent so the rebuilt controls load
             // their texts in the new language.
             System.Threading.Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo("en-US");
@@ -140,7 +145,7 @@ namespace XMPPClienteRallevia {
             }
         }
 
-        private void portugueseToolStripMenuItem_Click(object sender, System.EventArgs e) {
+        private void portugueseToolStripMenuItem_Click(object sender, EventArgs e) {
             this.configuracoes.Idioma = "pt-BR";
             this.configuracoes.SaveToFile();
             System.Threading.Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo("pt-BR");
@@ -154,7 +159,7 @@ namespace XMPPClienteRallevia {
             }
         }
 
-        private void españolToolStripMenuItem_Click(object sender, System.EventArgs e) {
+        private void españolToolStripMenuItem_Click(object sender, EventArgs e) {
             this.configuracoes.Idioma = "es-ES";
             this.configuracoes.SaveToFile();
             System.Threading.Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo("es-ES");
@@ -168,7 +173,7 @@ namespace XMPPClienteRallevia {
             }
         }
 
-        private void italianoToolStripMenuItem_Click(object sender, System.EventArgs e) {
+        private void italianoToolStripMenuItem_Click(object sender, EventArgs e) {
             this.configuracoes.Idioma = "it-IT";
             this.configuracoes.SaveToFile();
             System.Threading.Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo("it-IT");
@@ -182,18 +187,18 @@ namespace XMPPClienteRallevia {
             }
         }
 
-        private void JanelaPrincipal_Activated(object sender, System.EventArgs e) {
+        private void JanelaPrincipal_Activated(object sender, EventArgs e) {
         }
 
-        private void atenderClientesOnlineToolStripMenuItem_Click(object sender, System.EventArgs e) {
+        private void atenderClientesOnlineToolStripMenuItem_Click(object sender, EventArgs e) {
             JanelaAtenderClientes jac = new JanelaAtenderClientes();
             jac.Show();
         }
 
-        private void notifyIcon1_BalloonTipClosed(object sender, System.EventArgs e) {
+        private void notifyIcon1_BalloonTipClosed(object sender, EventArgs e) {
         }
 
-        private void setorEUnidadeToolStripMenuItem_Click(object sender, System.EventArgs e) {
+        private void setorEUnidadeToolStripMenuItem_Click(object sender, EventArgs e) {
             // Reloading happens only when the sort order actually changes. The unit option below
             // always reloads.
             if (this.configuracoes.OrdenarListaContatos != 1) {
@@ -203,7 +208,7 @@ namespace XMPPClienteRallevia {
             }
         }
 
-        private void unidadeToolStripMenuItem_Click(object sender, System.EventArgs e) {
+        private void unidadeToolStripMenuItem_Click(object sender, EventArgs e) {
             this.configuracoes.OrdenarListaContatos = 0;
             this.configuracoes.SaveToFile();
             this.recarregarListaContatos();
@@ -217,7 +222,7 @@ namespace XMPPClienteRallevia {
 
             if (!this.nos_unidade.ContainsKey("Favoritos")) {
                 if (this.no_favoritos == null) {
-                    this.no_favoritos = new System.Windows.Forms.TreeNode();
+                    this.no_favoritos = new TreeNode();
                     this.no_favoritos = this.TreeView1.Nodes.Add("Favoritos", "- Favoritos -");
                     this.TreeView1.TopNode = this.no_favoritos;
                     this.no_favoritos.ImageIndex = 5;
@@ -235,7 +240,7 @@ namespace XMPPClienteRallevia {
             // after all contacts, so it stays at the bottom.
             this.TreeView1.TopNode = this.no_favoritos;
 
-            foreach (System.Collections.Generic.KeyValuePair<string, Usuario> kp in this.usuarios) {
+            foreach (KeyValuePair<string, Usuario> kp in this.usuarios) {
                 this.adicionaUsuario(kp.Value);
             }
             if (no_conferencias != null) {
@@ -246,7 +251,7 @@ namespace XMPPClienteRallevia {
             }
         }
 
-        private void label_xbusca_Click(object sender, System.EventArgs e) {
+        private void label_xbusca_Click(object sender, EventArgs e) {
             this.textBoxBusca.Text = "";
             this.label_xbusca.Visible = false;
         }
