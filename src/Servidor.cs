@@ -3,7 +3,7 @@ using System;
 namespace XMPPClienteRallevia
 {
     /// <summary>
-    /// Marked serializable so BinaryFormatter can persist the connection settings, which it can do
+    /// Marked serializable so DataContractSerializer can persist it in the settings (Config), which it can do
     /// without a parameterless constructor.
     /// </summary>
     [Serializable()]

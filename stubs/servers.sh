@@ -102,7 +102,7 @@ app_install() {
   apt-get update -qq && DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $need >/dev/null
 }
 
-app_sound() {  # toolchain.md §6: with no sound card, SoundPlayer spins; a null ALSA device avoids it
+app_sound() {  # with no sound card, SoundPlayer spins; a null ALSA device avoids it
   [ -e /etc/asound.conf ] && return 0
   grep -q '^ *[0-9]' /proc/asound/cards 2>/dev/null && return 0
   echo 'pcm.!default { type null }' > /etc/asound.conf
