@@ -969,9 +969,8 @@ namespace XMPPClienteRallevia
 
         private void aplicarTema(Temas tema)
 		{
-            Temas index = tema;
             // Every theme currently sets the same background image.
-            switch (index) {
+            switch (tema) {
                 case Temas.Tradicional:
                     panel1.BackgroundImage = XMPPClienteRallevia.Properties.Resources.fundo;
                     break;

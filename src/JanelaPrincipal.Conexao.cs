@@ -533,7 +533,7 @@ namespace XMPPClienteRallevia
                             // Status 0, so usuarios can hold entries that have no tree node.
                             if (usuarios.ContainsKey(pres.From.Bare))
                             {
-                                u = (Usuario)(usuarios[pres.From.Bare]);
+                                u = usuarios[pres.From.Bare];
                                 u.Resource = pres.From.Resource;
                             }
                             else
@@ -569,7 +569,7 @@ namespace XMPPClienteRallevia
                             // unavailable leave the icon unchanged.
                             if (nos_usuario.ContainsKey(pres.From.Bare))
                             {
-                                TreeNode no = (TreeNode)(nos_usuario[pres.From.Bare]);
+                                TreeNode no = nos_usuario[pres.From.Bare];
                                 if (pres.Type == agsXMPP.protocol.client.PresenceType.available)
                                 {
                                     if (pres.Show == ShowType.away)
@@ -804,7 +804,7 @@ namespace XMPPClienteRallevia
                         }
                         else
                         {
-                            u = (Usuario)usuarios[iq.From.Bare];
+                            u = usuarios[iq.From.Bare];
                         }
                         Vcard vc = iq.Vcard;
                         if (vc != null)
@@ -864,7 +864,7 @@ namespace XMPPClienteRallevia
                         }
                         else
                         {
-                            u = (Usuario)usuarios[iq.To.Bare];
+                            u = usuarios[iq.To.Bare];
                         }
                         Vcard vc = iq.Vcard;
                         if (vc != null)
@@ -915,8 +915,8 @@ namespace XMPPClienteRallevia
                     // Completion test. Each roster item raises QuantidadeRosterItem by one and
                     // each error reply lowers it by one, so the test passes once the replies
                     // outnumber the items that are still expected. For example, with 3 roster
-                    // items and no errors it fires on the third reply: the counter becomes 3 and 3
-                    // < 3 is false, so it really fires on the fourth call. Changing either counter
+                    // items and no errors it does not fire on the third reply (the counter becomes 3
+                    // and 3 < 3 is false) but on the fourth. Changing either counter
                     // shifts when the list is shown.
                     if (QuantidadeRosterItem < QuantidadeRosterItemProgressbar)
                     {

@@ -96,9 +96,8 @@ namespace XMPPClienteRallevia
 
             }
 
-            ShowType s = ShowType.NONE;
             // ShowType.NONE sends plain available presence before the directory is requested.
-            Conexao.Show = s;
+            Conexao.Show = ShowType.NONE;
             Conexao.SendMyPresence();
 
             // The subscription is removed again at the end of onVcardsConcluida, so there is one
@@ -451,8 +450,8 @@ namespace XMPPClienteRallevia
                             agsXMPP.protocol.client.Message m = new agsXMPP.protocol.client.Message();
                             agsXMPP.Jid jidFrom = new agsXMPP.Jid(c.De);
                             agsXMPP.Jid jidTo = new agsXMPP.Jid(c.Para);
-                            m.From = jidFrom as agsXMPP.Jid;
-                            m.To = jidTo as agsXMPP.Jid;
+                            m.From = jidFrom;
+                            m.To = jidTo;
                             m.Body = c.Mensagem;
                             if (m.XDelay == null) m.XDelay = new agsXMPP.protocol.x.Delay();
                             m.XDelay.Stamp = c.Data;
@@ -480,8 +479,8 @@ namespace XMPPClienteRallevia
                         agsXMPP.protocol.client.Message m = new agsXMPP.protocol.client.Message();
                         agsXMPP.Jid jidFrom = new agsXMPP.Jid(c.De);
                         agsXMPP.Jid jidTo = new agsXMPP.Jid(c.Para);
-                        m.From = jidFrom as agsXMPP.Jid;
-                        m.To = jidTo as agsXMPP.Jid;
+                        m.From = jidFrom;
+                        m.To = jidTo;
                         m.Body = c.Mensagem;
                         if (m.XDelay == null) m.XDelay = new agsXMPP.protocol.x.Delay();
                         m.XDelay.Stamp = c.Data;
@@ -796,8 +795,7 @@ namespace XMPPClienteRallevia
             // the directory fetch begins.
             OciosoTimer.Interval = 20000;
             OciosoTimer.Start();
-            ShowType s = ShowType.NONE;
-            Conexao.Show = s;
+            Conexao.Show = ShowType.NONE;
             Conexao.SendMyPresence();
 
             webservice.BuscaVcardsEventHandler += new EventHandler<BuscarVcardsEventArgs>(onVcardsConcluida);
@@ -843,12 +841,12 @@ namespace XMPPClienteRallevia
                 usuarios.Add(usuariox.Login, usuariox);
             }
 
-            TreeNode usernode = new TreeNode();
+            TreeNode no_unidade = new TreeNode();
             if (usuariox.Unidade != null)
             {
                 if (nos_unidade.ContainsKey(usuariox.Unidade))
                 {
-                    usernode = nos_unidade[usuariox.Unidade];
+                    no_unidade = nos_unidade[usuariox.Unidade];
                 }
                 else
                 {
@@ -874,18 +872,18 @@ namespace XMPPClienteRallevia
                     unidadenode.SelectedImageIndex = 4;
                     unidadenode.ToolTipText = "Abrir lista de usuarios desta unidade";
                     nos_unidade.Add(usuariox.Unidade, unidadenode);
-                    usernode = unidadenode;
+                    no_unidade = unidadenode;
                 }
             }
 
-            TreeNode setornode = usernode;
+            TreeNode setornode = no_unidade;
 
             // With OrdenarListaContatos == 1 a bold sector node is inserted between the unit and
             // the user. It is reused when one with the same Name already exists.
             if (configuracoes.OrdenarListaContatos == 1)
             {
                 bool adicionarsetornode = true;
-                foreach (TreeNode n in usernode.Nodes)
+                foreach (TreeNode n in no_unidade.Nodes)
                 {
                     if (n.Name == usuariox.Setor)
                     {

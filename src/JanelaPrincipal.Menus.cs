@@ -320,7 +320,7 @@ namespace XMPPClienteRallevia
                             adicionarFavoritosToolStripMenuItem.Enabled = false;
                             removerFavoritosToolStripMenuItem.Enabled = true;
 
-                            contextMenuStrip2.Show((Control)this.TreeView1, p);
+                            contextMenuStrip2.Show(this.TreeView1, p);
                         }
                         else if (nodeAtPoint.Parent.Name == Textos.conferences)
                         {
@@ -362,7 +362,7 @@ namespace XMPPClienteRallevia
                         // menu is shown for them here.
                         if (configuracoes.OrdenarListaContatos == 0)
                         {
-                            contextMenuStrip2.Show((Control)this.TreeView1, p);
+                            contextMenuStrip2.Show(this.TreeView1, p);
                         }
                         else if (configuracoes.OrdenarListaContatos == 1)
                         {
@@ -392,7 +392,7 @@ namespace XMPPClienteRallevia
                             removerFavoritosToolStripMenuItem.Enabled = false;
                         }
 
-                        contextMenuStrip2.Show((Control)TreeView1, p);
+                        contextMenuStrip2.Show(TreeView1, p);
                     }
                 }
 
@@ -550,7 +550,7 @@ namespace XMPPClienteRallevia
                     if (this._usuariosJid.ContainsKey(selectedNode.Name))
                     {
                         rosterManager.AddRosterItem(_usuariosJid[selectedNode.Name], selectedNode.Name, "Favoritos");
-                        TreeNode no_pai = (TreeNode)nos_unidade["Favoritos"];
+                        TreeNode no_pai = nos_unidade["Favoritos"];
                         
                         bool podeinserir = true;
                         foreach (TreeNode node in no_pai.Nodes)
@@ -581,7 +581,7 @@ namespace XMPPClienteRallevia
                     {
                         rosterManager.AddRosterItem(_usuariosJid[lvi.Name], lvi.Name, "Favoritos");
 
-                        TreeNode no_pai = (TreeNode)nos_unidade["Favoritos"];
+                        TreeNode no_pai = nos_unidade["Favoritos"];
 
                         bool podeinserir = true;
                         foreach (TreeNode node in no_pai.Nodes)
@@ -627,7 +627,7 @@ namespace XMPPClienteRallevia
                     if (_usuariosJid.ContainsKey(selectedNode.Name))
                     {
                         rosterManager.UpdateRosterItem(_usuariosJid[selectedNode.Name], selectedNode.Name, "");
-                        TreeNode no_pai = (TreeNode)nos_unidade["Favoritos"];
+                        TreeNode no_pai = nos_unidade["Favoritos"];
                         foreach (TreeNode node in no_pai.Nodes)
                         {
                             if (node != null && node.Name == selectedNode.Name)
@@ -655,7 +655,7 @@ namespace XMPPClienteRallevia
                     if (_usuariosJid.ContainsKey(lvi.Name))
                     {
                         rosterManager.UpdateRosterItem(_usuariosJid[lvi.Name], lvi.Name, "");
-                        TreeNode no_pai = (TreeNode)nos_unidade["Favoritos"];
+                        TreeNode no_pai = nos_unidade["Favoritos"];
                         foreach (TreeNode node in no_pai.Nodes)
                         {
                             if (node != null && node.Name == lvi.Name)
@@ -997,7 +997,7 @@ namespace XMPPClienteRallevia
                     }
 
 
-                    contextMenuStrip2.Show((Control)this.listView1, p);
+                    contextMenuStrip2.Show(this.listView1, p);
                 }
             }
         } 
@@ -1020,8 +1020,8 @@ namespace XMPPClienteRallevia
         /// </summary>
         private void exibirHistóricoDeMensagensToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            String appdata =Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-            String directory = appdata + @"\ChatSeguro Historicos\";
+            String documentos =Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+            String directory = documentos + @"\ChatSeguro Historicos\";
             System.IO.Directory.CreateDirectory(directory);
             Process myProcess = new Process();
             myProcess.StartInfo.FileName = directory;

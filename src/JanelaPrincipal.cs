@@ -63,7 +63,7 @@ namespace XMPPClienteRallevia
                     //Mensagem de erro
                     Console.WriteLine("Mensagem erro recebida: " + msg.Body + "De: " + msg.From + " Erro: " + msg.Value);
                 }
-                else if (msg.Type == MessageType.chat || (int)msg.Type == -1)
+                else if (msg.Type == MessageType.chat || msg.Type == MessageType.normal)
                 {
                     // Conferências
                     string innerXML = msg.InnerXml;
@@ -98,13 +98,11 @@ namespace XMPPClienteRallevia
                                         {
                                             if (messageItems.HasAttribute("from") && messageItems.HasAttribute("to"))
                                             {
-                                                string attr0WithNoTag;
-                                                attr0WithNoTag = messageItems.Attributes["from"].Value;
+                                                string de = messageItems.Attributes["from"].Value;
 
-                                                string attr1WithNoTag;
-                                                attr1WithNoTag = messageItems.Attributes["to"].Value;
+                                                string para = messageItems.Attributes["to"].Value;
 
-                                                if (outerXmlDoc.GetElementsByTagName("body").Count > 0 && attr0WithNoTag != null && attr1WithNoTag != null)
+                                                if (outerXmlDoc.GetElementsByTagName("body").Count > 0 && de != null && para != null)
                                                 {
                                                     //body
                                                     string teste = outerXmlDoc.GetElementsByTagName("body")[0].InnerText;
@@ -115,8 +113,8 @@ namespace XMPPClienteRallevia
                                                     }
 
                                                     // from
-                                                    xmlMessage.From = attr0WithNoTag;
-                                                    xmlMessage.To = attr1WithNoTag;
+                                                    xmlMessage.From = de;
+                                                    xmlMessage.To = para;
                                                 }
 
                                                 msg = xmlMessage;
@@ -528,7 +526,7 @@ namespace XMPPClienteRallevia
                     return;
                 }
 
-                Webservice.UserInfoObj userInfo = (Webservice.UserInfoObj)e.userInfo;
+                Webservice.UserInfoObj userInfo = e.userInfo;
 
                 if (userInfo != null)
                 {
@@ -836,8 +834,8 @@ namespace XMPPClienteRallevia
                 DiscoItem[] discoItems = items.GetDiscoItems();
                 foreach (DiscoItem di in discoItems)
                 {
-                    System.Windows.Forms.TreeNode trnLola = new System.Windows.Forms.TreeNode(di.Name);
-                    trnLola.Tag = di.Jid.ToString();
+                    System.Windows.Forms.TreeNode noSala = new System.Windows.Forms.TreeNode(di.Name);
+                    noSala.Tag = di.Jid.ToString();
 
                     JanelaMUC jm = new JanelaMUC(Conexao, (Jid)jid.Bare, (Jid)di.Jid.Bare, usuarios, "NOME", _usuario);
                     jm.ConferenceRemoved += jm_ConferenceRemoved;

@@ -81,7 +81,7 @@ namespace XMPPClienteRallevia.Tests
                 UsuarioPrivado p = recebida.SelectSingleElement(typeof(UsuarioPrivado)) as UsuarioPrivado;
                 Assert.Equal(7, p.Id);
                 Assert.Equal("Ana Souza", p.Nome);
-                Assert.Equal(-1, (int)recebida.Type);
+                Assert.Equal(MessageType.normal, recebida.Type);
             }
             finally
             {

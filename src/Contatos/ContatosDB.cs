@@ -66,10 +66,10 @@ namespace XMPPClienteRallevia.Contatos
 
         public ContatosDB()
         {
-            string appDataDir = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
+            string documentos = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
             // usuario is still null while the constructor runs, so this path ends in
             // "Contacts_.xml"; every save and load rebuilds it after usuario is set.
-            this.FileName = appDataDir + "\\ChatSeguro\\Contacts_" + this.usuario + ".xml";
+            this.FileName = documentos + "\\ChatSeguro\\Contacts_" + this.usuario + ".xml";
             try
             {
                 string directory = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\ChatSeguro";
@@ -109,10 +109,10 @@ namespace XMPPClienteRallevia.Contatos
          // Store the objects in a file
          public void SaveToFile()
          {
-             string appDataDir = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
+             string documentos = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
              // Rebuilt on every save so a change of usuario after construction picks the matching
              // file.
-             this.FileName = appDataDir + "\\ChatSeguro\\Contacts_" + this.usuario + ".xml";
+             this.FileName = documentos + "\\ChatSeguro\\Contacts_" + this.usuario + ".xml";
 
              try
              {
@@ -248,8 +248,8 @@ namespace XMPPClienteRallevia.Contatos
         // Load the objects from a file
         public void LoadFromFile()
         {
-            string appDataDir = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
-            this.FileName = appDataDir + "\\ChatSeguro\\Contacts_" + this.usuario + ".xml";
+            string documentos = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
+            this.FileName = documentos + "\\ChatSeguro\\Contacts_" + this.usuario + ".xml";
             
             XmlSerializer s = new XmlSerializer(typeof(List<Contato>));
             List<Contato> tmpcontatos = null;
@@ -284,8 +284,8 @@ namespace XMPPClienteRallevia.Contatos
 
         public void repararArquivoXML()
         {
-            string appDataDir = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
-            this.FileName = appDataDir + "\\ChatSeguro\\Contacts_" + this.usuario + ".xml";
+            string documentos = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
+            this.FileName = documentos + "\\ChatSeguro\\Contacts_" + this.usuario + ".xml";
             string directory = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\ChatSeguro";
             try
             {

@@ -37,9 +37,7 @@ namespace XMPPClienteRallevia.MensagemRapida
 
         public string dataHora()
         {
-            string horaTime = "";
-
-            return horaTime;
+            return "";
         }
     }
 }
